@@ -8,7 +8,6 @@ using Talvavan.PCATApp.ImageManagement;
 using Talvavan.PCATApp.DeviceDiagService;
 using Common;
 using Talvavan.CommonUtils;
-using Talvavan.TalvavanDeployment;
 using System.Linq;
 using System.Linq.Expressions;
 

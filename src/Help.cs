@@ -1,5 +1,4 @@
 using System;
-using Talvavan.QCDny.Common;
 using System.Text;
 
 namespace Talvavan.PCATCli

@@ -1,11 +1,7 @@
 using System;
 using System.Linq;
 using Common;
-using Peripherals;
 
-using QCP.Common;
-using QCP.Controls.Generic.COI;
-using QCP.ViewModels;
 using Talvavan.Logging;
 using Talvavan.PCATApp.DeviceConfig;
 using static Device.Manager.DeviceManager;
