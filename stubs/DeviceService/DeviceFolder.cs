@@ -161,7 +161,7 @@ namespace Quts
         {
             if (Mode == DeviceMode.CRASHED || Mode == DeviceMode.EDL)
                 return new List<string> { ImageManagementService };
-            List<string> services = new List<string> { DiagService, DeviceConfigService, QmiService, ImageManagementService };
+            List<string> services = new List<string> { DiagService, DeviceConfigService, QmiService };
             if (!string.IsNullOrEmpty(AdbSerialNumber)) services.Add(AdbService);
             return services;
         }

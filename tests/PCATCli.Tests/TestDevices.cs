@@ -56,6 +56,8 @@ namespace Talvavan.PCATCli.Tests
                     if (!File.ReadAllText(Path.Combine(folder, "device.xml")).Contains("(" + keep + ")"))
                         Directory.Delete(folder, true);
             Environment.SetEnvironmentVariable("QUTS_DEVICES", root);
+            // A new client, as each run of the program has, with no error left by an earlier test.
+            DeviceManagerInterface.Instance.DisposeQutsClient();
             DeviceManagerInterface.Instance.OnQutsDeviceListRefreshTimer(null);
             return root;
         }
