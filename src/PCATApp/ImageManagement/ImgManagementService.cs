@@ -64,7 +64,8 @@ namespace Talvavan.PCATApp.ImageManagement
         }
 
         /// <summary>
-        /// True when the service was initialized for the device; else the reason is in Response.
+        /// True when the service is open on the device. Monitor mode uses a crashed device's
+        /// service without InitializeService, so the service is opened here then.
         /// </summary>
         private bool Open(QutsDevice device)
         {
@@ -72,7 +73,7 @@ namespace Talvavan.PCATApp.ImageManagement
             {
                 if (sessions.Contains(device.DeviceHandle)) return true;
             }
-            return Response.Set(ErrorCodes.SERVICE_NOT_AVAILABLE, "The image management service is not initialized for the device - " + device.Description);
+            return InitializeService(device);
         }
     }
 }
