@@ -368,7 +368,7 @@ namespace Talvavan.PCATCli
                 downloadOptions.ReadImagesPath = imagePath;
                 downloadOptions.MemoryType = memoryType;
                 // The XML travels as EdmaPath. The software path passed to FlashBuildDownload
-                // below is only the system drive root, not a build folder.
+                // below is only the root of the system drive ("/" on Linux), not a build folder.
                 downloadOptions.EdmaPath = sendFirehoseXml;
                 downloadOptions.ResetAfterDownload = reset;
                 downloadOptions.Slot = Slot;
@@ -393,7 +393,7 @@ namespace Talvavan.PCATCli
                     StartThread("Sending Firehose XML, please wait for a moment...");
 
 
-                    bResult = imgManagementService.FlashBuildDownload(deviceInfo, Path.GetPathRoot(Environment.SystemDirectory), downloadOptions);
+                    bResult = imgManagementService.FlashBuildDownload(deviceInfo, Path.GetPathRoot(Utils.IsLinuxOS ? "/" : Environment.SystemDirectory), downloadOptions);
 
                     StopThread();
 
