@@ -9,18 +9,10 @@ namespace Talvavan.PCATCli.Tests
     {
         private static string Parse(CliClasses cliClass, string[] args, out CliManagerInterface manager)
         {
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                manager = new CliManagerInterface(args, cliClass);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return output.ToString();
+            CliManagerInterface parsed = null;
+            string printed = TestDevices.Printed(() => parsed = new CliManagerInterface(args, cliClass));
+            manager = parsed;
+            return printed;
         }
 
         [Fact]

@@ -30,19 +30,11 @@ namespace Talvavan.PCATCli.Tests
             Devices devices = new Devices();
             QutsDevice device = devices.UpdateDeviceType(devices.GetDevice(ref error, id));
             DeviceConfiguration config = new DeviceConfiguration(path, reset, esnMismatch, 120000, spc, filter, string.Empty, multiple);
-            TextWriter console = Console.Out;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
-            response = string.Empty;
-            try
-            {
-                return config.DeviceConfigModeOperations(device, ref response, mode, type, fs);
-            }
-            finally
-            {
-                Console.SetOut(console);
-                output = writer.ToString();
-            }
+            string text = string.Empty;
+            bool status = false;
+            output = TestDevices.Printed(() => status = config.DeviceConfigModeOperations(device, ref text, mode, type, fs));
+            response = text;
+            return status;
         }
 
         [Fact]

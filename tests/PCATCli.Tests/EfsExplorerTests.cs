@@ -20,20 +20,14 @@ namespace Talvavan.PCATCli.Tests
         private static string Run(string id, string deviceType, Job job)
         {
             string response = string.Empty;
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            bool status = false;
+            string printed = TestDevices.Printed(() =>
             {
                 var devices = new Devices();
                 QutsDevice device = devices.UpdateDeviceType(devices.GetDevice(ref response, id));
-                bool status = job(new EFSExplorer(deviceType), device, ref response);
-                return status + "|" + output + response;
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+                status = job(new EFSExplorer(deviceType), device, ref response);
+            });
+            return status + "|" + printed + response;
         }
 
         private static string View(string path, EFSFileSystem fs = EFSFileSystem.PRI, string id = TestDevices.Single, string deviceType = null, string spc = "000000")

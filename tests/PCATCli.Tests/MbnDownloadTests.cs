@@ -24,22 +24,12 @@ namespace Talvavan.PCATCli.Tests
             Devices devices = new Devices();
             QutsDevice d = devices.UpdateDeviceType(devices.GetDevice(ref error, TestDevices.Single));
             MBNDownload m = new MBNDownload(null);
-            TextWriter console = Console.Out;
-            StringWriter writer = new StringWriter();
-            Console.SetOut(writer);
             string e = string.Empty;
-            try
-            {
-                bool ok = view != null ? m.GetMBNsList(d, ref e, view, typeFilter, dataFilter)
+            bool ok = false;
+            output = TestDevices.Printed(() => ok = view != null ? m.GetMBNsList(d, ref e, view, typeFilter, dataFilter)
                     : mode != null ? m.ModeOperations(d, ref e, mode, sub, id)
-                    : load != null ? m.LoadMBN(d, ref e, load) : m.RemoveMBN(d, ref e, remove);
-                return (ok ? "OK:" : "FAIL:") + e;
-            }
-            finally
-            {
-                Console.SetOut(console);
-                output = writer.ToString();
-            }
+                    : load != null ? m.LoadMBN(d, ref e, load) : m.RemoveMBN(d, ref e, remove));
+            return (ok ? "OK:" : "FAIL:") + e;
         }
 
         /// <summary>

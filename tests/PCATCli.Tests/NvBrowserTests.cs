@@ -17,20 +17,14 @@ namespace Talvavan.PCATCli.Tests
         private static string Nv(string mode, string item, int sub = 0, string value = "", string id = TestDevices.Single, string deviceType = null)
         {
             string response = string.Empty;
-            TextWriter console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            bool status = false;
+            string printed = TestDevices.Printed(() =>
             {
                 var devices = new Devices();
                 QutsDevice device = devices.UpdateDeviceType(devices.GetDevice(ref response, id));
-                bool status = new NVBrowser(deviceType).NVOperations(device, ref response, mode, item, sub, value);
-                return status + "|" + output + response;
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+                status = new NVBrowser(deviceType).NVOperations(device, ref response, mode, item, sub, value);
+            });
+            return status + "|" + printed + response;
         }
 
         [Fact]

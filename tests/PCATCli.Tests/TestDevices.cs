@@ -71,6 +71,25 @@ namespace Talvavan.PCATCli.Tests
         }
 
         /// <summary>
+        /// Runs a job of the program in this process and returns what it printed.
+        /// </summary>
+        public static string Printed(Action job)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                job();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
+        }
+
+        /// <summary>
         /// Runs the built program under Mono on the given devices folder and returns what it printed.
         /// </summary>
         public static string Run(string devices, params string[] args)
