@@ -128,6 +128,14 @@ namespace Quts
             if (Mode != mode) throw new ServiceException(ErrorCodes.INVALID_STATE, what + " needs the device in " + mode + " mode, it is in " + Mode + " mode");
         }
 
+        /// <summary>
+        /// Fails unless the SPC is the device's.
+        /// </summary>
+        public void CheckSpc(string spc)
+        {
+            if (spc != Spc) throw new ServiceException(ErrorCodes.FAILED, "The SPC is wrong");
+        }
+
         public string SubFolder(string name)
         {
             return System.IO.Path.Combine(Path, name);

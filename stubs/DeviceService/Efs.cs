@@ -46,11 +46,6 @@ namespace Quts
             return Directory.Exists(device.SubFolder("efs_alt"));
         }
 
-        public static void ValidateSpc(DeviceFolder device, string spc)
-        {
-            if (spc != device.Spc) throw new ServiceException(ErrorCodes.FAILED, "The SPC does not match the device's SPC");
-        }
-
         public static bool Exists(DeviceFolder device, int fileSystem, string path)
         {
             string local = Local(device, fileSystem, path);

@@ -31,7 +31,7 @@ namespace Quts
         public static void Restore(DeviceFolder device, string path, string spc, bool allowEsnMismatch, string filterPath)
         {
             if (!File.Exists(path)) throw new ServiceException(ErrorCodes.FAILED, "The xQcn file " + path + " not found");
-            if (spc != device.Spc) throw new ServiceException(ErrorCodes.FAILED, "The SPC is wrong");
+            device.CheckSpc(spc);
             XElement xqcn;
             try
             {

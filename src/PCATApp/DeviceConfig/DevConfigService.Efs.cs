@@ -89,7 +89,7 @@ namespace Talvavan.PCATApp.DeviceConfig
 
         public bool ValidateSpc(QutsDevice device, string spc)
         {
-            return Call(d => Quts.EfsClient.ValidateSpc(d, spc));
+            return Call(d => d.CheckSpc(spc));
         }
 
         public bool HasAlternateFileSystem()
