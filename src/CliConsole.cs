@@ -22,6 +22,8 @@ namespace Talvavan.PCATCli
             try
             {
                 isNonConsoleApp = false;
+                consoleColorBackground = Console.BackgroundColor;
+                consoleColorForeground = Console.ForegroundColor;
                 consoleHeight = Console.WindowHeight;
                 consoleWidth = Console.WindowWidth;
                 consoleTop = Console.WindowTop;
@@ -85,7 +87,7 @@ namespace Talvavan.PCATCli
         public void ResetColor()
         {
             // Restores the colours recorded by SetColor. Until SetColor has been called, both
-            // fields hold the default ConsoleColor value (Black, enum value 0).
+            // fields hold the console's colours when the instance was created.
             try
             {
                 if (!isNonConsoleApp)

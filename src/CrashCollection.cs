@@ -195,8 +195,9 @@ namespace Talvavan.PCATCli
         /// <param name="qutsDevice"></param>
         private async void DoMemoryDumpCollection(QutsDevice qutsDevice)
         {
-            // Runs collection off the event thread because the method is async void. errorMessage
-            // is an instance field shared by every such call.
+            // Runs collection off the event thread because the method is async void. Each call
+            // has its own errorMessage.
+            string errorMessage = string.Empty;
             var result = await Utils.ExecuteAsTaskAsync<bool>(() => StartMemoryDumpCollection(qutsDevice, ref errorMessage));
 
             // Log the results.
@@ -230,14 +231,14 @@ namespace Talvavan.PCATCli
             // Validate parameters.
             if (deviceInfo.Protocols.Count == 0)
             {
-                // The checks run in order: null device, no protocols, no Sahara protocol. Each
-                // failure sets errorString and returns false.
+                // The checks run in order: null device, no protocols, no Sahara protocol (single
+                // mode only). Each failure sets errorString and returns false.
                 errorString = "Protocols found == None";
                 return false;
             }
 
             // Check whether the device is crash state or is ready for auto memory dump collection.
-            if (deviceInfo.Protocols.All(p => p.ProtocolType != ProtocolType.Sahara))
+            if (!monitor && deviceInfo.Protocols.All(p => p.ProtocolType != ProtocolType.Sahara))
             {
                 errorString = "Sahara protocol not found in the device, please check device crashed or not";
                 return false;
@@ -256,8 +257,8 @@ namespace Talvavan.PCATCli
                 {
                     Logger.ConsoleLog("Device - " + deviceInfo.Description + " already in crash state, collecting memory dump", LogLevel.Warning);
                 }
-                // By this point a Sahara protocol is present, so this branch logs and returns true
-                // without collecting. Collection in monitor mode comes from OnQutsEvent.
+                // Returns true without collecting. Collection in monitor mode comes from
+                // OnQutsEvent.
                 return true;
             }
             else // SINGLE
@@ -298,8 +299,7 @@ namespace Talvavan.PCATCli
         }
 
         /// <summary>
-        /// dumpDir is rewritten in place by StartMemoryDumpCollection, so set it again before each
-        /// collection.
+        /// The folder under which each collection makes its device folder.
         /// </summary>
         public void SetDumpDir(string stringDumpDir)
         {
@@ -325,6 +325,8 @@ namespace Talvavan.PCATCli
         private bool StartMemoryDumpCollection(QutsDevice deviceInfo, ref string errorString)
         {
             bool result = false;
+            // Each collection builds its own path from the configured folder.
+            string dumpDir = this.dumpDir;
             // The folder name is SerialNumber, or else AdbSerialNumber, uppercased; if both are
             // blank it is "UNKNOWN".
             string deviceSpecificDir = !string.IsNullOrWhiteSpace(deviceInfo.SerialNumber) ? deviceInfo.SerialNumber.ToUpper() :
@@ -333,8 +335,7 @@ namespace Talvavan.PCATCli
             // Construct the file path based on the device serial number requirements - 3681_8K and 3681_9K
             string dump9K = string.Empty;
 
-            // Because the field itself is modified, a second call on the same instance nests the
-            // serial again, e.g. D:\dumps becomes D:\dumps\ABC and then D:\dumps\ABC\ABC.
+            // For example D:\dumps becomes D:\dumps\ABC on every call.
             if (string.IsNullOrWhiteSpace(dumpDir))
             {
                 dumpDir = Constants.DefaultMemDumpPath(deviceSpecificDir);
@@ -526,11 +527,6 @@ namespace Talvavan.PCATCli
 
         CrashDumpProgress crashDumpProgressDelegate;
 
-        /// <summary>
-        /// This field is filled by monitor-mode collections and read back for logging in
-        /// DoMemoryDumpCollection.
-        /// </summary>
-        private string errorMessage;
         private CliConsole cliConsole;
     }
 }

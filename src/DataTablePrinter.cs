@@ -39,14 +39,12 @@ namespace Talvavan.PCATCli
             cliConsole.WriteLine("");
             if (printType == PrintType.TABLE)
             {
-                // Gives the width of the widest string cell in each column. Non-string cells such
-                // as numbers, DBNull or dates are skipped by OfType<string>, so their printed text
-                // can be wider than the column and break the alignment. A column with no string
-                // cells starts at width 0.
+                // Gives the width of the widest cell's printed text in each column. DBNull prints
+                // as an empty string. A column with no rows starts at width 0.
                 List<int> maxColumnsLen = Enumerable.Range(0, dataTable.Columns.Count)
                     .Select(column => dataTable.AsEnumerable()
                         .Select(row => row[column])
-                        .OfType<string>()
+                        .Select(value => value.ToString())
                         .Select(value => value.Length)
                         .DefaultIfEmpty(0)
                         .Max())
@@ -204,7 +202,7 @@ namespace Talvavan.PCATCli
                 List<int> maxColumnsLen = Enumerable.Range(0, dataTable.Columns.Count)
                     .Select(column => dataTable.AsEnumerable()
                         .Select(row => row[column])
-                        .OfType<string>()
+                        .Select(value => value.ToString())
                         .Select(value => value.Length)
                         .DefaultIfEmpty(0)
                         .Max())

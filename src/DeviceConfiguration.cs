@@ -361,6 +361,7 @@ namespace Talvavan.PCATCli
             }
             finally
             {
+                consoleThread.Stop();
                 this.devConfigService.DestroyService(deviceInfo);
             }
         }

@@ -387,8 +387,8 @@ namespace Talvavan.PCATCli
                 {
                     DeviceDiagService deviceDiagService = DeviceDiagService.Instance;
 
-                    // When the diag service is already initialised, bRetValue stays false, so the
-                    // code below reports the diag service error instead of crashing the device.
+                    // When the diag service is already initialised, it is used as it is.
+                    bRetValue = deviceDiagService.isDiagServiceInitialized;
                     if (!deviceDiagService.isDiagServiceInitialized)
                     {
                         if (!deviceManagerInterface.WaitForServiceAvailable(qutsDevice, "Diag Service", 30))

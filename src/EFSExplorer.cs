@@ -428,8 +428,8 @@ namespace Talvavan.PCATCli
                         // A path starting with "/" gives an empty first element, so the loop
                         // starts at index 1. For example "/a/b" splits to ["", "a", "b"] and
                         // creates "/a" and then "/a/b". Split never returns an empty array, so the
-                        // Length check never fires. For a relative path such as "a/b", the first
-                        // part is dropped.
+                        // Length check never fires. A relative path such as "a/b" starts at index
+                        // 0 and is created from the root.
                         string[] arrDirPath = sFileSystemPath.Split('/');
                         if (arrDirPath.Length == 0)
                         {
@@ -447,7 +447,7 @@ namespace Talvavan.PCATCli
 
                             // Levels that already exist are skipped, so a partly existing path is
                             // finished without error.
-                            for (int i = 1; i < arrDirPath.Length; i++)
+                            for (int i = sFileSystemPath.StartsWith("/") ? 1 : 0; i < arrDirPath.Length; i++)
                             {
                                 myStrBuilder.Append("/");
                                 myStrBuilder.Append(arrDirPath[i]);
@@ -541,11 +541,11 @@ namespace Talvavan.PCATCli
             {
                 EFSModes eFSMode = EFSModes.COPY;
 
-                // An empty mode only sets a message and falls through with COPY. An empty type
-                // likewise falls through with DIR. A later success message replaces that text.
+                // An empty mode or an empty type is refused.
                 if (String.IsNullOrEmpty(efsMode))
                 {
                     errorString = "The Efs mode == Null or Empty";
+                    return false;
                 }
                 else if (String.Compare(efsMode.ToUpper(), "CREATE") == 0)
                 {
@@ -570,6 +570,7 @@ namespace Talvavan.PCATCli
                 if (String.IsNullOrEmpty(efsType))
                 {
                     errorString = "The EFS Type == Null or Empty";
+                    return false;
                 }
                 else if (String.Compare(efsType.ToUpper(), "DIR") == 0)
                 {
@@ -765,9 +766,9 @@ namespace Talvavan.PCATCli
                         return false;
                     }
                     
-                    // Clear removes rows only. The columns added by an earlier call remain, so
-                    // calling AddColumns again on the same instance makes AddRange throw.
-                    this.dataTable.Clear();
+                    // Reset removes the rows and the columns added by an earlier call, so
+                    // AddColumns can add them again on the same instance.
+                    this.dataTable.Reset();
                     this.AddColumns();
                     List<List<string>> efsItems;
 

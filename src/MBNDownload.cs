@@ -696,7 +696,7 @@ namespace Talvavan.PCATCli
                     {
                         return false;
                     }
-                    dataTable.Clear();
+                    dataTable.Reset();
                     AddColumns();
                     foreach (MBNItem item in mBNItemsList)
                     {

@@ -182,11 +182,11 @@ namespace Talvavan.PCATCli
                 {
                     errorString = "The NV Mode found == None";
                 }
-                else if (string.Compare(sNVMode.ToUpper(), "READ") == 0)
+                else if (string.Compare(sNVMode.ToUpperInvariant(), "READ") == 0)
                 {
                     mode = NVModes.READ;
                 }
-                else if (string.Compare(sNVMode.ToUpper(), "WRITE") == 0)
+                else if (string.Compare(sNVMode.ToUpperInvariant(), "WRITE") == 0)
                 {
                     mode = NVModes.WRITE;
                 }

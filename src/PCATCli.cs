@@ -104,7 +104,8 @@ namespace Talvavan.PCATCli
             Logger.InitializeConsoleLogger("PCATCli");
             cliConsole.SetColor(Console.BackgroundColor, Console.ForegroundColor);
             SoftwareInfo pcatAppVersionInfo = CurrentApplication.GetPcatVersionInfo("PCAT");
-            if (pcatAppVersionInfo == null || string.IsNullOrEmpty(pcatAppVersionInfo.Version)) pcatAppVersionInfo.SetVersion("UNKNOWN");
+            if (pcatAppVersionInfo == null) pcatAppVersionInfo = new SoftwareInfo("PCAT");
+            if (string.IsNullOrEmpty(pcatAppVersionInfo.Version)) pcatAppVersionInfo.SetVersion("UNKNOWN");
             Logger.LogInfo("PCATCli Version: " + pcatAppVersionInfo.Version + ", HostName - " + Environment.MachineName.ToUpper());
             Logger.LogInfo("PCATCli Solution Configuration - [ PCAT-DEBUG ]");
             string ResponseText = string.Empty;
@@ -535,7 +536,7 @@ namespace Talvavan.PCATCli
                             {
                                 Logger.ConsoleLog("Missing argument value \"PluginName\", Please try \"PCAT -Plugins\" to check supported plugins", LogLevel.Fatal, null, false);
                                 Logger.ConsoleLog(help.GetHelp(), LogLevel.Warn, null, false);
-                                IsExit = true;
+                                IsExit = false;
                             }
                             else
                             {

@@ -1036,7 +1036,7 @@ namespace Talvavan.PCATCli
                             // wins when several match depends on the enumeration order of the file
                             // system.
                             pathToFile = Directory.GetFiles(buildObj.BuildParameter.Path, "*.*", System.IO.SearchOption.AllDirectories).Where(s => s.Contains(".elf") || s.EndsWith(".mbn")).FirstOrDefault(file => file.Contains("firehose"));
-                            deviceProgrammerFileInfo = new FileInfo(pathToFile);
+                            deviceProgrammerFileInfo = pathToFile == null ? null : new FileInfo(pathToFile);
                         }
                     }
 

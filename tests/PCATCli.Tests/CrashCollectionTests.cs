@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Talvavan.PCATApp.DeviceDiagService;
 using Talvavan.PCATApp.DeviceManagerInterface;
 using Talvavan.PCATApp.ImageManagement;
 using Xunit;
@@ -69,19 +70,32 @@ namespace Talvavan.PCATCli.Tests
             {
                 string error = null;
                 new Thread(() => monitor.InvokeMonitorMemoryDumpCollection(ref error)) { IsBackground = true }.Start();
-                Assert.Contains("Successfully crashed the device", TestDevices.Run(root, "-Mode", "CRASH", "-Device", TestDevices.Single));
-
                 string dir = Path.Combine(dumps, TestDevices.Single.ToUpper());
-                for (int i = 0; i < 60 && (Files(dir) != "DDRCS0.BIN,OCIMEM.BIN" || Mode(TestDevices.Single) != "NORMAL"); i++)
-                    Thread.Sleep(500);
-                Assert.Equal("DDRCS0.BIN,OCIMEM.BIN", Files(dir));
-                Assert.Equal("NORMAL", Mode(TestDevices.Single));
+                // The second crash goes to the same folder as the first.
+                for (int crash = 0; crash < 2; crash++)
+                {
+                    Assert.Contains("Successfully crashed the device", TestDevices.Run(root, "-Mode", "CRASH", "-Device", TestDevices.Single));
+                    for (int i = 0; i < 60 && (Files(dir) != "DDRCS0.BIN,OCIMEM.BIN" || Mode(TestDevices.Single) != "NORMAL"); i++)
+                        Thread.Sleep(500);
+                    Assert.Equal("DDRCS0.BIN,OCIMEM.BIN", Files(dir));
+                    Assert.Equal("NORMAL", Mode(TestDevices.Single));
+                }
             }
             finally
             {
                 // The monitor never returns: stop it from reacting to the crashes of later tests.
                 DeviceManagerInterface.QUTSEvent -= (EventHandler<QutsEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<QutsEventArgs>), monitor, "OnQutsEvent");
             }
+        }
+
+        [Fact]
+        public void CrashGoesThroughADiagServiceThatIsAlreadyOpen()
+        {
+            TestDevices.UseInProcess(TestDevices.Single);
+            string error = null;
+            Assert.True(DeviceDiagService.Instance.InitializeService(Device(TestDevices.Single)), DeviceDiagService.Instance.ErrorString);
+            Assert.True(new Devices().Crash(Device(TestDevices.Single), ref error), error);
+            Assert.Equal("CRASHED", Mode(TestDevices.Single));
         }
 
         [Fact]

@@ -61,7 +61,9 @@ namespace Talvavan.PCATCli.Tests
             Assert.StartsWith("True|", Mode("COPY", "FILE", "", "/readme.txt", back));
             Assert.StartsWith("True|", Mode("COPY", "FILE", "", "/policyman/carrier_policy.xml", back, true));
             Assert.Equal(File.ReadAllText(Path.Combine(efs, "policyman", "carrier_policy.xml")), File.ReadAllText(back));
-            string a = View("/a");
+            Assert.StartsWith("True|", Mode("CREATE", "DIR", "r/s"));
+            Assert.True(Directory.Exists(Path.Combine(efs, "r", "s")));
+            string a = Run(TestDevices.Single, null, (EFSExplorer e, QutsDevice d, ref string r) => e.GetEFSItems(d, ref r, "000000", "/", EFSFileSystem.PRI) && e.GetEFSItems(d, ref r, "000000", "/a", EFSFileSystem.PRI));
             Assert.Matches(@"  b +\|  +\|  DIRECTORY\|", a);
             Assert.Matches(@"  c.txt\|  9 +\|  FILE", a);
 
@@ -79,7 +81,7 @@ namespace Talvavan.PCATCli.Tests
         [InlineData("DELETE", "DIR", "/", "", "", true, 0, "000000", "The path - / not allowed to delete directory")]
         [InlineData("CREATE", "DIR", "/x", "", "", false, 1, "000000", "The Efs file system - ALTERNATE not supported")]
         [InlineData("CREATE", "DIR", "/x", "", "", false, 0, "111111", "The Spc=111111 verification has failed.")]
-        [InlineData("", "", "/x", "", "", false, 0, "000000", "The Efs type - DIR not supported.")]
+        [InlineData("COPY", "DIR", "/x", "", "", false, 0, "000000", "The Efs type - DIR not supported.")]
         public void RefusalsLeaveTheEfsAlone(string mode, string type, string value, string from, string to, bool over, int fs, string spc, string message)
         {
             string efs = Path.Combine(TestDevices.UseInProcess(TestDevices.Single), "single", "efs");

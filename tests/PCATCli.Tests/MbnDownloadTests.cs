@@ -18,12 +18,12 @@ namespace Talvavan.PCATCli.Tests
         /// Runs one MD job (VIEW, MODE, LOAD or REMOVE, as PCATCli.Main picks it) and returns
         /// "OK:" or "FAIL:" with its response; what it printed goes to output.
         /// </summary>
-        private string Do(string view = null, string typeFilter = "", string dataFilter = "", string mode = null, int sub = 0, string id = "", string load = null, string remove = null)
+        private string Do(string view = null, string typeFilter = "", string dataFilter = "", string mode = null, int sub = 0, string id = "", string load = null, string remove = null, MBNDownload m = null)
         {
             string error = null;
             Devices devices = new Devices();
             QutsDevice d = devices.UpdateDeviceType(devices.GetDevice(ref error, TestDevices.Single));
-            MBNDownload m = new MBNDownload(null);
+            m = m ?? new MBNDownload(null);
             string e = string.Empty;
             bool ok = false;
             output = TestDevices.Printed(() => ok = view != null ? m.GetMBNsList(d, ref e, view, typeFilter, dataFilter)
@@ -76,7 +76,9 @@ namespace Talvavan.PCATCli.Tests
             TestDevices.UseInProcess(TestDevices.Single);
             Assert.Equal("OK:The Mbn Items - 1 have been populated.", Do("LIST", "hw", "Generic"));
             Assert.Contains(" SUB0           : Active", output);
-            Assert.Equal("OK:The Mbn Items - 2 have been populated.", Do("TABLE", "SW"));
+            MBNDownload once = new MBNDownload(null);
+            Assert.Equal("OK:The Mbn Items - 2 have been populated.", Do("TABLE", "SW", m: once));
+            Assert.Equal("OK:The Mbn Items - 2 have been populated.", Do("TABLE", "SW", m: once));
             Assert.Equal(new[] { "Default", "Default", "Default" }, Row("Default-SW").Skip(3).Take(3));
 
             string none = NewMbn("lab.mbn", "description=Lab");
