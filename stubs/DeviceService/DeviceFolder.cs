@@ -148,17 +148,16 @@ namespace Quts
         public List<ProtocolInfo> Protocols()
         {
             List<ProtocolInfo> protocols = new List<ProtocolInfo>();
-            protocolCount = 0;
-            if (Mode == DeviceMode.CRASHED || Mode == DeviceMode.EDL)
+            if (InSaharaMode)
             {
-                protocols.Add(NewProtocol(ProtocolType.Sahara, Mode == DeviceMode.CRASHED ? "Talvavan HS-USB Crash Dump 900E" : "Talvavan HS-USB QDLoader 9008"));
+                AddProtocol(protocols, ProtocolType.Sahara, Mode == DeviceMode.CRASHED ? "Talvavan HS-USB Crash Dump 900E" : "Talvavan HS-USB QDLoader 9008");
                 return protocols;
             }
             foreach (Chip chip in Chips)
-                protocols.Add(NewProtocol(ProtocolType.Diag, "Talvavan HS-USB Diagnostics " + chip.Class + " (" + chip.Name + ")"));
-            protocols.Add(NewProtocol(ProtocolType.PT_QMI, "Talvavan HS-USB WWAN Adapter"));
+                AddProtocol(protocols, ProtocolType.Diag, "Talvavan HS-USB Diagnostics " + chip.Class + " (" + chip.Name + ")");
+            AddProtocol(protocols, ProtocolType.PT_QMI, "Talvavan HS-USB WWAN Adapter");
             if (!string.IsNullOrEmpty(AdbSerialNumber))
-                protocols.Add(NewProtocol(ProtocolType.ADB, "Android Debug Bridge (" + AdbSerialNumber + ")"));
+                AddProtocol(protocols, ProtocolType.ADB, "Android Debug Bridge (" + AdbSerialNumber + ")");
             return protocols;
         }
 
@@ -167,7 +166,7 @@ namespace Quts
         /// </summary>
         public List<string> Services()
         {
-            if (Mode == DeviceMode.CRASHED || Mode == DeviceMode.EDL)
+            if (InSaharaMode)
                 return new List<string> { ImageManagementService };
             List<string> services = new List<string> { DiagService, DeviceConfigService, QmiService };
             if (!string.IsNullOrEmpty(AdbSerialNumber)) services.Add(AdbService);
@@ -180,7 +179,7 @@ namespace Quts
         public Chip ChipOf(long protocolHandle)
         {
             int index = (int)(protocolHandle - Handle * 100) - 1;
-            if (Mode == DeviceMode.CRASHED || Mode == DeviceMode.EDL || index < 0 || index >= Chips.Count)
+            if (InSaharaMode || index < 0 || index >= Chips.Count)
                 throw new ServiceException(ErrorCodes.FAILED, "Protocol handle " + protocolHandle + " is not a DIAG protocol of the device");
             return Chips[index];
         }
@@ -201,12 +200,20 @@ namespace Quts
             };
         }
 
-        private int protocolCount;
-
-        private ProtocolInfo NewProtocol(ProtocolType type, string description)
+        /// <summary>
+        /// A crashed or emergency download device shows only its Sahara protocol and image service.
+        /// </summary>
+        private bool InSaharaMode
         {
-            protocolCount++;
-            return new ProtocolInfo { DeviceHandle = Handle, ProtocolHandle = Handle * 100 + protocolCount, ProtocolType = type, ProtocolState = ProtocolState.AVAILABLE, Description = description };
+            get { return Mode == DeviceMode.CRASHED || Mode == DeviceMode.EDL; }
+        }
+
+        /// <summary>
+        /// Adds a protocol whose handle numbers it after the device's protocols before it.
+        /// </summary>
+        private void AddProtocol(List<ProtocolInfo> protocols, ProtocolType type, string description)
+        {
+            protocols.Add(new ProtocolInfo { DeviceHandle = Handle, ProtocolHandle = Handle * 100 + protocols.Count + 1, ProtocolType = type, ProtocolState = ProtocolState.AVAILABLE, Description = description });
         }
     }
 }
