@@ -243,7 +243,7 @@ namespace Talvavan.PCATCli
                             Logger.LogInfo(message);
                             break;
                         }
-                    case LogLevel.Warning:
+                    case LogLevel.Warn:
                         {
                             Logger.LogWarning(message);
                             break;

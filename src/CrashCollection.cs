@@ -152,10 +152,10 @@ namespace Talvavan.PCATCli
             try
             {
                 // Fires on any Connected event, or on a refresh from the Image Management Service
-                // with the device in VPCrash. In either case collection starts only once that
+                // with the device in CRASHED mode. In either case collection starts only once that
                 // service is initialized for the device.
                 if (e.QutsRefreshStatus == QutsRefreshStatus.Connected ||
-                    (e.QutsRefreshStatus == QutsRefreshStatus.Refreshed && e.Service.Equals("Image Management Service") && e.Device.DeviceMode == DeviceMode.VPCrash))
+                    (e.QutsRefreshStatus == QutsRefreshStatus.Refreshed && e.Service.Equals("Image Management Service") && e.Device.DeviceMode == DeviceMode.CRASHED))
                 {
                     if (e.Device.IsServiceInitialized("Image Management Service"))
                     {
@@ -255,7 +255,7 @@ namespace Talvavan.PCATCli
                 }
                 else
                 {
-                    Logger.ConsoleLog("Device - " + deviceInfo.Description + " already in crash state, collecting memory dump", LogLevel.Warning);
+                    Logger.ConsoleLog("Device - " + deviceInfo.Description + " already in crash state, collecting memory dump", LogLevel.Warn);
                 }
                 // Returns true without collecting. Collection in monitor mode comes from
                 // OnQutsEvent.

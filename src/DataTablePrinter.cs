@@ -217,7 +217,7 @@ namespace Talvavan.PCATCli
                     // one. Each row is built as one string and logged as a single line.
                     header += "  " + dataTable.Columns[i].ToString().PadRight(maxColumnsLen[i]) + (i != dataTable.Columns.Count - 1 ? "|" : "");
                 }
-                Logger.ConsoleLog(header, LogLevel.INFO, null, false);
+                Logger.ConsoleLog(header, LogLevel.Info, null, false);
                 foreach (DataRow dr in dataTable.Rows)
                 {
                     string row = string.Empty;
@@ -225,7 +225,7 @@ namespace Talvavan.PCATCli
                     {
                         row += "  " + dr.ItemArray[i].ToString().PadRight(maxColumnsLen[i]) + (i != dataTable.Columns.Count - 1 ? "|" : "");
                     }
-                    Logger.ConsoleLog(row, LogLevel.INFO, null, false);
+                    Logger.ConsoleLog(row, LogLevel.Info, null, false);
                 }
             }
         }

@@ -67,7 +67,7 @@ namespace Talvavan.PCATCli
         }
         
         /// <summary>
-        /// Returns true when the protocol picked for this device becomes AVAILABLE. For fusion
+        /// Returns true when the protocol picked for this device becomes ready. For fusion
         /// devices the protocol handle comes from DeviceType, and DeviceType may be filled in by
         /// that call through ref. Otherwise, or when the returned handle is 0, the first DIAG
         /// protocol is used. Returns false if no protocol matches.
@@ -96,7 +96,7 @@ namespace Talvavan.PCATCli
                     if (protInfo.ProtocolType == Common.ProtocolType.DIAG)
                     {
                         return Devices.WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE, "",
-                                  protInfo.DeviceHandle, protInfo.ProtocolHandle, Common.ProtocolState.AVAILABLE);
+                                  protInfo.DeviceHandle, protInfo.ProtocolHandle, Common.ProtocolState.PSTATE_READY);
                     }
                 }
                 else
@@ -104,7 +104,7 @@ namespace Talvavan.PCATCli
                     if (nProtId == protInfo.ProtocolHandle)
                     {
                         return Devices.WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE, "",
-                                   protInfo.DeviceHandle, protInfo.ProtocolHandle, Common.ProtocolState.AVAILABLE);
+                                   protInfo.DeviceHandle, protInfo.ProtocolHandle, Common.ProtocolState.PSTATE_READY);
                     }
                 }
             }
@@ -125,12 +125,12 @@ namespace Talvavan.PCATCli
                 if (string.IsNullOrEmpty(this.DeviceType))
                 {
                     protId = deviceInfo.GetProtocolFromDeviceType(ref this.DeviceType);
-                    Logger.ConsoleLog("Warning: -DeviceType == Empty, The selecting -DeviceType = " + this.DeviceType + " chipset as a default device", LogLevel.WARN);
+                    Logger.ConsoleLog("Warning: -DeviceType == Empty, The selecting -DeviceType = " + this.DeviceType + " chipset as a default device", LogLevel.Warn);
                 }
                 else
                 {
                     protId = deviceInfo.GetProtocolFromDeviceType(ref this.DeviceType);
-                    Logger.ConsoleLog("The selecting -DeviceType = " + this.DeviceType + " chipset as a device.", LogLevel.INFO);
+                    Logger.ConsoleLog("The selecting -DeviceType = " + this.DeviceType + " chipset as a device.", LogLevel.Info);
                 }
                 status = this.devConfigService.InitializeServiceByProtocol(deviceInfo, protId);
             }
@@ -192,7 +192,7 @@ namespace Talvavan.PCATCli
                 {
                     bool operationStatus = false;
 
-                    Logger.ConsoleLog("Checking EFS State, Please wait for few moments.", LogLevel.WARN);
+                    Logger.ConsoleLog("Checking EFS State, Please wait for few moments.", LogLevel.Warn);
                     // Waits for EFS readiness before any transfer begins. The value 30 is passed
                     // to IsEfsReady as is.
                     if (!this.devConfigService.IsEfsReady(30))
@@ -217,16 +217,16 @@ namespace Talvavan.PCATCli
                         else
                         {
                             QCNFilerFilePath = "";
-                            Logger.ConsoleLog("Unexpected filter found, set filter = Default", LogLevel.WARN);
+                            Logger.ConsoleLog("Unexpected filter found, set filter = Default", LogLevel.Warn);
                         }
-                        Logger.ConsoleLog("xQcn Operation  - " + deviceConfigModes.ToString(), LogLevel.INFO);
+                        Logger.ConsoleLog("xQcn Operation  - " + deviceConfigModes.ToString(), LogLevel.Info);
                         // Logs one '*' per SPC character so the code itself never reaches the log.
                         // A null spc logs nothing after the label.
-                        Logger.ConsoleLog("Spc             - " + new string('*', spc?.Length ?? 0), LogLevel.INFO);
-                        Logger.ConsoleLog("File Path       - " + filePath, LogLevel.INFO);
-                        Logger.ConsoleLog("Timeout         - " + timeout.ToString() + "ms", LogLevel.INFO);
-                        Logger.ConsoleLog("Filter          - " + filter, LogLevel.INFO);
-                        Logger.ConsoleLog("Reset           - " + reset.ToString(), LogLevel.INFO);
+                        Logger.ConsoleLog("Spc             - " + new string('*', spc?.Length ?? 0), LogLevel.Info);
+                        Logger.ConsoleLog("File Path       - " + filePath, LogLevel.Info);
+                        Logger.ConsoleLog("Timeout         - " + timeout.ToString() + "ms", LogLevel.Info);
+                        Logger.ConsoleLog("Filter          - " + filter, LogLevel.Info);
+                        Logger.ConsoleLog("Reset           - " + reset.ToString(), LogLevel.Info);
 
                         string[] filePathArray = filePath.Split(';');
                         // Removes empty entries, so "a.xqcn;;b.xqcn;" becomes two paths. If
@@ -235,8 +235,8 @@ namespace Talvavan.PCATCli
                         filePathArray = filePathArray.Where(x => !string.IsNullOrEmpty(x)).ToArray();
                         if (deviceConfigModes == DeviceConfigModes.RESTORE)
                         {
-                            Logger.ConsoleLog("Esn mismatch    - " + esnMismatch.ToString(), LogLevel.INFO);
-                            Logger.ConsoleLog("Multiple xQcns  - " + restoreMultiplexQCNS.ToString(), LogLevel.INFO);
+                            Logger.ConsoleLog("Esn mismatch    - " + esnMismatch.ToString(), LogLevel.Info);
+                            Logger.ConsoleLog("Multiple xQcns  - " + restoreMultiplexQCNS.ToString(), LogLevel.Info);
 
                             if (!restoreMultiplexQCNS)
                             {
@@ -258,11 +258,11 @@ namespace Talvavan.PCATCli
                                     filePathArray[i] = filePathArray[i].Trim();
                                     if (string.IsNullOrEmpty(filePathArray[i]))
                                         continue;
-                                    Logger.ConsoleLog("Uploading xQcn File - " + filePathArray[i] + "  ", LogLevel.INFO);
+                                    Logger.ConsoleLog("Uploading xQcn File - " + filePathArray[i] + "  ", LogLevel.Info);
                                     consoleThread.Start("Please wait, xQcn Operation - " + deviceConfigModes.ToString() + " is in progress.");
                                     operationStatus = this.devConfigService.RestoreQcn(filePathArray[i], spc, esnMismatch, false, (int)timeout, QCNFilerFilePath);
                                     consoleThread.Stop();
-                                    Logger.ConsoleLog("Uploaded xQcn File - " + filePathArray[i] + ",  Status - " + operationStatus.ToString().ToUpper(), LogLevel.INFO);
+                                    Logger.ConsoleLog("Uploaded xQcn File - " + filePathArray[i] + ",  Status - " + operationStatus.ToString().ToUpper(), LogLevel.Info);
                                     // Stops at the first failed file, so the files before it stay
                                     // applied. operationStatus then reflects the last file
                                     // attempted.
@@ -283,8 +283,8 @@ namespace Talvavan.PCATCli
                             // warning.
                             if(filePathArray.Length > 1)
                             {
-                                Logger.ConsoleLog("xQcn Operation - " + deviceConfigModes.ToString() + " not supported for multiple xQcn files.", LogLevel.WARN);
-                                Logger.ConsoleLog("xQcn Operation - " + deviceConfigModes.ToString() + " selected the path - " + filePathArray[0], LogLevel.INFO);
+                                Logger.ConsoleLog("xQcn Operation - " + deviceConfigModes.ToString() + " not supported for multiple xQcn files.", LogLevel.Warn);
+                                Logger.ConsoleLog("xQcn Operation - " + deviceConfigModes.ToString() + " selected the path - " + filePathArray[0], LogLevel.Info);
                             }
                             consoleThread.Start("Please wait, xQcn Operation - " + deviceConfigModes.ToString() + " is in progress.");
                             operationStatus = this.devConfigService.BackupQcn(filePathArray[0], spc, false, (int)timeout, QCNFilerFilePath);
@@ -297,14 +297,14 @@ namespace Talvavan.PCATCli
                             // reboot is logged but does not change the true result.
                             if (reset)
                             {
-                                Logger.ConsoleLog(string.Format("Resetting the device - {0}, DeviceMode - {1}" , deviceInfo.Description, deviceInfo.DeviceMode), LogLevel.INFO);
+                                Logger.ConsoleLog(string.Format("Resetting the device - {0}, DeviceMode - {1}" , deviceInfo.Description, deviceInfo.DeviceMode), LogLevel.Info);
                                 if (!deviceManagerInterface.RebootDevice(deviceInfo))
                                 {
-                                    Logger.ConsoleLog("Failed to reset the device - " + deviceInfo?.Description, LogLevel.ERROR);
+                                    Logger.ConsoleLog("Failed to reset the device - " + deviceInfo?.Description, LogLevel.Error);
                                 }
                                 else
                                 {
-                                    Logger.ConsoleLog("Succeeded to reset the device - " + deviceInfo?.Description + ".", LogLevel.INFO);
+                                    Logger.ConsoleLog("Succeeded to reset the device - " + deviceInfo?.Description + ".", LogLevel.Info);
                                 }
                             }
                             errorString = "The xQcn Operation - " + deviceConfigModes.ToString() + " completed on the device";
@@ -318,9 +318,9 @@ namespace Talvavan.PCATCli
                     }
                     else if (deviceConfigTypes == DeviceConfigTypes.CEFS)
                     {
-                        Logger.ConsoleLog("CEFS Operation   - " + deviceConfigModes.ToString(), LogLevel.INFO);
-                        Logger.ConsoleLog("File System Type - " + eFSFileSystem.ToString(), LogLevel.INFO);
-                        Logger.ConsoleLog("File Path        - " + filePath, LogLevel.INFO);
+                        Logger.ConsoleLog("CEFS Operation   - " + deviceConfigModes.ToString(), LogLevel.Info);
+                        Logger.ConsoleLog("File System Type - " + eFSFileSystem.ToString(), LogLevel.Info);
+                        Logger.ConsoleLog("File Path        - " + filePath, LogLevel.Info);
                         // A CEFS restore is refused before anything is sent to the device. Only
                         // backup is carried out. The whole unsplit filePath is passed to
                         // CefsBackup.

@@ -43,7 +43,7 @@ namespace Talvavan.PCATCli
         {
             // A null message is logged as an empty string rather than passed through.
             string msg = message == null ? String.Empty : message;
-            Logger.ConsoleLog(msg, LogLevel.Warning, null, true);
+            Logger.ConsoleLog(msg, LogLevel.Warn, null, true);
         }
 
         private bool IsTalvavanDevice(QutsDevice qutsDevice)
@@ -292,7 +292,7 @@ namespace Talvavan.PCATCli
                 // Only Diag protocols whose state is ready within the wait are queried; the chip
                 // name then maps to that protocol handle, and a later protocol with the same chip
                 // name overwrites an earlier one.
-                if (deviceProtocol.ProtocolType == ProtocolType.Diag &&
+                if (deviceProtocol.ProtocolType == ProtocolType.DIAG &&
                     WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE,
                     deviceHandle: deviceProtocol.DeviceHandle,
                     protocolHandle: deviceProtocol.ProtocolHandle))
@@ -403,7 +403,7 @@ namespace Talvavan.PCATCli
                             List<ProtocolInfo> DeviceProtocols = qutsDevice.Protocols; 
                             foreach (ProtocolInfo protocol in DeviceProtocols)
                             {
-                                if (protocol.ProtocolType == ProtocolType.Diag)
+                                if (protocol.ProtocolType == ProtocolType.DIAG)
                                 {
                                     // On a fusion device, the first Diag protocol whose
                                     // description contains MDM, SDX or SURF is the one used to

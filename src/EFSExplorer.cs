@@ -98,16 +98,16 @@ namespace Talvavan.PCATCli
             {
                 if (iProtocolFromDeviceType == 0)
                 {
-                    if (prot.ProtocolType == ProtocolType.Diag)
+                    if (prot.ProtocolType == ProtocolType.DIAG)
                     {
-                        return Devices.WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE, "", prot.DeviceHandle, prot.ProtocolHandle, default(ProtocolState));
+                        return Devices.WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE, "", prot.DeviceHandle, prot.ProtocolHandle, ProtocolState.PSTATE_READY);
                     }
                 }
                 else
                 {
                     if (iProtocolFromDeviceType == prot.ProtocolHandle)
                     {
-                        return Devices.WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE, "", prot.DeviceHandle, prot.ProtocolHandle, default(ProtocolState));
+                        return Devices.WaitForDevice(DeviceOperation.IS_PROTOCOL_STATE_AVAILABLE, "", prot.DeviceHandle, prot.ProtocolHandle, ProtocolState.PSTATE_READY);
                     }
                 }
             }

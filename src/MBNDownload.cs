@@ -72,12 +72,12 @@ namespace Talvavan.PCATCli
                 if(string.IsNullOrEmpty(DeviceType))
                 {
                     protocol = deviceInfo.GetProtocolFromDeviceType(ref DeviceType);
-                    Logger.ConsoleLog(string.Format("The -DeviceType == Empty, The selecting -DeviceType = " + DeviceType + " chipset as a default device"), LogLevel.WARNING);
+                    Logger.ConsoleLog(string.Format("The -DeviceType == Empty, The selecting -DeviceType = " + DeviceType + " chipset as a default device"), LogLevel.Warn);
                 }
                 else
                 {
                     protocol = deviceInfo.GetProtocolFromDeviceType(ref DeviceType);
-                    Logger.ConsoleLog(string.Format("The selecting -DeviceType = " + DeviceType + " chipset as a device."), LogLevel.INFO);
+                    Logger.ConsoleLog(string.Format("The selecting -DeviceType = " + DeviceType + " chipset as a device."), LogLevel.Info);
                 }
                 bInitService = devConfigService.InitializeServiceByProtocol(deviceInfo, protocol);
             }
@@ -111,12 +111,12 @@ namespace Talvavan.PCATCli
             ProtocolInfo protocol = (from p in deviceInfo.Protocols where p.ProtocolType == ProtocolType.PT_QMI select p).FirstOrDefault();
             if (protocol == null)
             {
-                Logger.ConsoleLog("Unable to find Qmi service from the - " + deviceInfo.Description, LogLevel.INFO);
+                Logger.ConsoleLog("Unable to find Qmi service from the - " + deviceInfo.Description, LogLevel.Info);
                 return false;
             }
             else
             {
-                Logger.ConsoleLog("The Qmi interface - " + protocol.Description, LogLevel.INFO);
+                Logger.ConsoleLog("The Qmi interface - " + protocol.Description, LogLevel.Info);
             }
             return true;
         }
@@ -346,27 +346,27 @@ namespace Talvavan.PCATCli
                     errorString = "The Mbn Id found == None.";
                     return false;
                 }
-                Logger.ConsoleLog("Mbn Id or Desc    - " + mbnId, LogLevel.INFO);
-                Logger.ConsoleLog("Mbn operation     - " + mbnOperations, LogLevel.INFO);
-                Logger.ConsoleLog(string.Format("Mbn subcription   - {0}", mbnSub), LogLevel.INFO);
+                Logger.ConsoleLog("Mbn Id or Desc    - " + mbnId, LogLevel.Info);
+                Logger.ConsoleLog("Mbn operation     - " + mbnOperations, LogLevel.Info);
+                Logger.ConsoleLog(string.Format("Mbn subcription   - {0}", mbnSub), LogLevel.Info);
                 if (string.Compare(Operations.ACT.ToString(), mbnOperations, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    Logger.ConsoleLog("Please wait, we are performing the activate mbn.", LogLevel.INFO);
+                    Logger.ConsoleLog("Please wait, we are performing the activate mbn.", LogLevel.Info);
                     return ModeOperations(deviceInfo, ref errorString, Operations.ACT, mbnSub, mbnId);
                 }
                 else if(string.Compare(Operations.DEACT.ToString(), mbnOperations, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    Logger.ConsoleLog(string.Format("Please wait, we are performing the deactivate mbn on subcription - {0}.", mbnSub), LogLevel.INFO);
+                    Logger.ConsoleLog(string.Format("Please wait, we are performing the deactivate mbn on subcription - {0}.", mbnSub), LogLevel.Info);
                     return ModeOperations(deviceInfo, ref errorString, Operations.DEACT, mbnSub, mbnId);
                 }
                 else if(string.Compare(Operations.SEL.ToString(), mbnOperations, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    Logger.ConsoleLog(string.Format("Please wait, we are performing the select mbn on subcription - {0}.", mbnSub), LogLevel.INFO);
+                    Logger.ConsoleLog(string.Format("Please wait, we are performing the select mbn on subcription - {0}.", mbnSub), LogLevel.Info);
                     return ModeOperations(deviceInfo, ref errorString, Operations.SEL, mbnSub, mbnId);
                 }
                 else if(string.Compare(Operations.VAL.ToString(), mbnOperations, StringComparison.OrdinalIgnoreCase) == 0)
                 {
-                    Logger.ConsoleLog(string.Format("Please wait, we are performing the validate mbn on subcription - {0}.", mbnSub), LogLevel.INFO);
+                    Logger.ConsoleLog(string.Format("Please wait, we are performing the validate mbn on subcription - {0}.", mbnSub), LogLevel.Info);
                     return ModeOperations(deviceInfo, ref errorString, Operations.VAL, mbnSub, mbnId);
                 }
                 else
@@ -425,7 +425,7 @@ namespace Talvavan.PCATCli
                 }
 
                 bool bInitService = InitService( deviceInfo);
-                Logger.ConsoleLog("Mbn Id or Desc    - " + mbnId, LogLevel.INFO);
+                Logger.ConsoleLog("Mbn Id or Desc    - " + mbnId, LogLevel.Info);
                 if (bInitService)
                 {
                     mBNItemsList.Clear();
@@ -584,7 +584,7 @@ namespace Talvavan.PCATCli
 
                 bool bInitService = InitService(deviceInfo);
                
-                Logger.ConsoleLog("Mbn file path    - " + mbnPath, LogLevel.INFO);
+                Logger.ConsoleLog("Mbn file path    - " + mbnPath, LogLevel.Info);
                 if (bInitService)
                 {
                     if (!devConfigService.WriteMBN(bytes, mBNType))
@@ -658,9 +658,9 @@ namespace Talvavan.PCATCli
                 if (bInitService)
                 {
                     mBNItemsList.Clear();
-                    Logger.ConsoleLog("Mbn view         - " + mbnViewType, LogLevel.INFO);
-                    Logger.ConsoleLog("Mbn data filter  - " + mbnDataFilter, LogLevel.INFO);
-                    Logger.ConsoleLog("Mbn type filter  - " + mbnTypeFilter, LogLevel.INFO);
+                    Logger.ConsoleLog("Mbn view         - " + mbnViewType, LogLevel.Info);
+                    Logger.ConsoleLog("Mbn data filter  - " + mbnDataFilter, LogLevel.Info);
+                    Logger.ConsoleLog("Mbn type filter  - " + mbnTypeFilter, LogLevel.Info);
                     if (string.Compare(mbnTypeFilter, MBNType.HW.ToString(), StringComparison.OrdinalIgnoreCase) == 0)
                     {
                         if (GetMBNsList(deviceInfo, ref errorString, MBNType.HW) == false)

@@ -67,7 +67,7 @@ namespace Talvavan.PCATCli
                                                             "",
                                                             currentProtocol.DeviceHandle,
                                                             currentProtocol.ProtocolHandle,
-                                                            ProtocolState.PROTOCOL_UP);
+                                                            ProtocolState.PSTATE_READY);
                         // The method returns on the first match, so any later protocols in the
                         // list are never checked.
                         return isReady;
@@ -81,7 +81,7 @@ namespace Talvavan.PCATCli
                                                             "",
                                                             currentProtocol.DeviceHandle,
                                                             currentProtocol.ProtocolHandle,
-                                                            ProtocolState.PROTOCOL_UP);
+                                                            ProtocolState.PSTATE_READY);
                         return isReady;
                     }
                 }
@@ -102,12 +102,12 @@ namespace Talvavan.PCATCli
                 if (string.IsNullOrEmpty(DeviceType))
                 {
                     ProtocolHandle = deviceInfo.GetProtocolFromDeviceType(ref DeviceType);
-                    Logger.ConsoleLog("The -DeviceType == Empty, The selecting -DeviceType = " + DeviceType + " chipset as a default device", LogLevel.ConsoleWarning);
+                    Logger.ConsoleLog("The -DeviceType == Empty, The selecting -DeviceType = " + DeviceType + " chipset as a default device", LogLevel.Warn);
                 }
                 else
                 {
                     ProtocolHandle = deviceInfo.GetProtocolFromDeviceType(ref DeviceType);
-                    Logger.ConsoleLog("The selecting -DeviceType = " + DeviceType + " chipset as a device.", LogLevel.ConsoleInfo);
+                    Logger.ConsoleLog("The selecting -DeviceType = " + DeviceType + " chipset as a device.", LogLevel.Info);
                 }
 
 

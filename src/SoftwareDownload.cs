@@ -1363,12 +1363,12 @@ namespace Talvavan.PCATCli
                         // 60 seconds to reach emergency download. The result of that wait is not
                         // checked; the image mode query below decides what happens next.
                         if (deviceInfo.DeviceMode == DeviceMode.Unknown ||
-                            deviceInfo.DeviceMode == DeviceMode.Diagnostic)
+                            deviceInfo.DeviceMode == DeviceMode.NORMAL)
                         {
                             Logger.ConsoleLog("Device found in normal state, resetting now");
 
                             deviceManagerService.RebootDevice(deviceInfo, 0);
-                            deviceManagerService.WaitForDeviceMode(deviceInfo, DeviceMode.EmergencyDownload, 60);
+                            deviceManagerService.WaitForDeviceMode(deviceInfo, DeviceMode.EDL, 60);
                         }
 
                         ImageManagementService.DeviceImageMode deviceImageMode = imgManagementService.GetDeviceMode(deviceInfo);

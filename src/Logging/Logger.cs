@@ -77,7 +77,7 @@ namespace Talvavan.Logging
 
         public static void LogWarning(string message)
         {
-            Write(LogLevel.Warning, message);
+            Write(LogLevel.Warn, message);
         }
 
         public static void LogError(string message)
@@ -110,7 +110,7 @@ namespace Talvavan.Logging
             switch (level)
             {
                 case LogLevel.Debug: return ConsoleColor.Gray;
-                case LogLevel.Warning: return ConsoleColor.Yellow;
+                case LogLevel.Warn: return ConsoleColor.Yellow;
                 case LogLevel.Error:
                 case LogLevel.Fatal:
                 case LogLevel.Critical: return ConsoleColor.Red;

@@ -6,36 +6,29 @@ namespace Common
     public enum ProtocolType
     {
         Unknown = 0,
-        Diag = 1,
-        DIAG = Diag,
+        DIAG = 1,
         Sahara = 2,
         PT_QMI = 3,
         ADB = 4
     }
 
     /// <summary>
-    /// A protocol's state; the ready state is the zero member, under the names each client uses.
+    /// A protocol's state; the ready state is the zero member.
     /// </summary>
     public enum ProtocolState
     {
-        AVAILABLE = 0,
-        PSTATE_READY = AVAILABLE,
-        PROTOCOL_UP = AVAILABLE
+        PSTATE_READY = 0
     }
 
     /// <summary>
-    /// A device's mode; NORMAL, CRASHED and EDL name the same modes as Diagnostic, VPCrash and
-    /// EmergencyDownload.
+    /// A device's mode.
     /// </summary>
     public enum DeviceMode
     {
         Unknown = 0,
-        Diagnostic = 1,
-        NORMAL = Diagnostic,
-        VPCrash = 2,
-        CRASHED = VPCrash,
-        EmergencyDownload = 3,
-        EDL = EmergencyDownload,
+        NORMAL = 1,
+        CRASHED = 2,
+        EDL = 3,
         EFS_SYNC = 4
     }
 

@@ -115,7 +115,7 @@ namespace Quts
         public void SetMode(DeviceMode mode)
         {
             XElement device = XElement.Load(DeviceXml);
-            device.SetAttributeValue("mode", mode == DeviceMode.NORMAL ? "NORMAL" : mode == DeviceMode.CRASHED ? "CRASHED" : mode == DeviceMode.EDL ? "EDL" : mode.ToString());
+            device.SetAttributeValue("mode", mode.ToString());
             device.Save(DeviceXml);
             Mode = mode;
         }
@@ -154,7 +154,7 @@ namespace Quts
                 return protocols;
             }
             foreach (Chip chip in Chips)
-                AddProtocol(protocols, ProtocolType.Diag, "Talvavan HS-USB Diagnostics " + chip.Class + " (" + chip.Name + ")");
+                AddProtocol(protocols, ProtocolType.DIAG, "Talvavan HS-USB Diagnostics " + chip.Class + " (" + chip.Name + ")");
             AddProtocol(protocols, ProtocolType.PT_QMI, "Talvavan HS-USB WWAN Adapter");
             if (!string.IsNullOrEmpty(AdbSerialNumber))
                 AddProtocol(protocols, ProtocolType.ADB, "Android Debug Bridge (" + AdbSerialNumber + ")");
@@ -213,7 +213,7 @@ namespace Quts
         /// </summary>
         private void AddProtocol(List<ProtocolInfo> protocols, ProtocolType type, string description)
         {
-            protocols.Add(new ProtocolInfo { DeviceHandle = Handle, ProtocolHandle = Handle * 100 + protocols.Count + 1, ProtocolType = type, ProtocolState = ProtocolState.AVAILABLE, Description = description });
+            protocols.Add(new ProtocolInfo { DeviceHandle = Handle, ProtocolHandle = Handle * 100 + protocols.Count + 1, ProtocolType = type, ProtocolState = ProtocolState.PSTATE_READY, Description = description });
         }
     }
 }

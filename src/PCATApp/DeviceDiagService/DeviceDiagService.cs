@@ -30,7 +30,7 @@ namespace Talvavan.PCATApp.DeviceDiagService
         /// </summary>
         public bool InitializeService(QutsDevice device)
         {
-            ProtocolInfo diag = device.Protocols.FirstOrDefault(p => p.ProtocolType == ProtocolType.Diag);
+            ProtocolInfo diag = device.Protocols.FirstOrDefault(p => p.ProtocolType == ProtocolType.DIAG);
             if (diag == null) return response.Set(ErrorCodes.SERVICE_NOT_AVAILABLE, "No DIAG protocol on the device - " + device.Description);
             return InitializeServiceByProtocol(device, diag.ProtocolHandle);
         }

@@ -88,7 +88,7 @@ namespace Talvavan.PCATApp.DeviceManagerInterface
         /// </summary>
         public long GetProtocolFromDeviceType(ref string deviceType)
         {
-            List<ProtocolInfo> diagProtocols = Protocols.Where(p => p.ProtocolType == ProtocolType.Diag).ToList();
+            List<ProtocolInfo> diagProtocols = Protocols.Where(p => p.ProtocolType == ProtocolType.DIAG).ToList();
             if (diagProtocols.Count == 0) return 0;
             if (string.IsNullOrEmpty(deviceType))
             {
@@ -115,7 +115,7 @@ namespace Talvavan.PCATApp.DeviceManagerInterface
         {
             switch (type)
             {
-                case ProtocolType.Diag: return "DIAG";
+                case ProtocolType.DIAG: return "DIAG";
                 case ProtocolType.PT_QMI: return "QMI";
                 case ProtocolType.Sahara: return "SAHARA";
             }
