@@ -22,7 +22,7 @@ namespace Talvavan.PCATCli
         private string filePath;
         private string DeviceType;
         private string filter;
-        private string QCNFilerFilePath = null;
+        private string QCNFilterFilePath = null;
         private DevConfigService devConfigService = null;
         private DeviceManagerInterface deviceManagerInterface = null;
         private CliConsole cliConsole;
@@ -32,7 +32,7 @@ namespace Talvavan.PCATCli
         private string QCNDefaultFilterFileName = "QCN_filter_Default.xml";
         private string QCNRFFilterFileName = "QCN_filter_RF.xml";
 
-        public delegate void XQCNProgress(string stringPorgress);
+        public delegate void XQCNProgress(string stringProgress);
 
         /// <summary>
         /// filePath may hold several paths separated by ';'. More than one path is used only for an
@@ -208,15 +208,15 @@ namespace Talvavan.PCATCli
                         // Default was chosen.
                         if(string.Compare(filter, "Default", StringComparison.OrdinalIgnoreCase) == 0)
                         {
-                            QCNFilerFilePath = Utils.CheckFile(Path.Combine(Constants.PcatConfigFolder(), QCNDefaultFilterFileName), false);
+                            QCNFilterFilePath = Utils.CheckFile(Path.Combine(Constants.PcatConfigFolder(), QCNDefaultFilterFileName), false);
                         }
                         else if(string.Compare(filter, "RF", StringComparison.OrdinalIgnoreCase) == 0)
                         {
-                            QCNFilerFilePath = Utils.CheckFile(Path.Combine(Constants.PcatConfigFolder(), QCNRFFilterFileName), false);
+                            QCNFilterFilePath = Utils.CheckFile(Path.Combine(Constants.PcatConfigFolder(), QCNRFFilterFileName), false);
                         }
                         else
                         {
-                            QCNFilerFilePath = "";
+                            QCNFilterFilePath = "";
                             Logger.ConsoleLog("Unexpected filter found, set filter = Default", LogLevel.Warn);
                         }
                         Logger.ConsoleLog("xQcn Operation  - " + deviceConfigModes.ToString(), LogLevel.Info);
@@ -260,7 +260,7 @@ namespace Talvavan.PCATCli
                                         continue;
                                     Logger.ConsoleLog("Uploading xQcn File - " + filePathArray[i] + "  ", LogLevel.Info);
                                     consoleThread.Start("Please wait, xQcn Operation - " + deviceConfigModes.ToString() + " is in progress.");
-                                    operationStatus = this.devConfigService.RestoreQcn(filePathArray[i], spc, esnMismatch, false, (int)timeout, QCNFilerFilePath);
+                                    operationStatus = this.devConfigService.RestoreQcn(filePathArray[i], spc, esnMismatch, false, (int)timeout, QCNFilterFilePath);
                                     consoleThread.Stop();
                                     Logger.ConsoleLog("Uploaded xQcn File - " + filePathArray[i] + ",  Status - " + operationStatus.ToString().ToUpper(), LogLevel.Info);
                                     // Stops at the first failed file, so the files before it stay
@@ -273,7 +273,7 @@ namespace Talvavan.PCATCli
                             else
                             {
                                 consoleThread.Start("Please wait, xQcn Operation - " + deviceConfigModes.ToString() + " is in progress.");
-                                operationStatus = this.devConfigService.RestoreQcn(filePathArray[0], spc, esnMismatch, false, (int)timeout, QCNFilerFilePath);
+                                operationStatus = this.devConfigService.RestoreQcn(filePathArray[0], spc, esnMismatch, false, (int)timeout, QCNFilterFilePath);
                                 consoleThread.Stop();
                             }
                         }
@@ -287,7 +287,7 @@ namespace Talvavan.PCATCli
                                 Logger.ConsoleLog("xQcn Operation - " + deviceConfigModes.ToString() + " selected the path - " + filePathArray[0], LogLevel.Info);
                             }
                             consoleThread.Start("Please wait, xQcn Operation - " + deviceConfigModes.ToString() + " is in progress.");
-                            operationStatus = this.devConfigService.BackupQcn(filePathArray[0], spc, false, (int)timeout, QCNFilerFilePath);
+                            operationStatus = this.devConfigService.BackupQcn(filePathArray[0], spc, false, (int)timeout, QCNFilterFilePath);
                             consoleThread.Stop();
                         }
 

@@ -142,8 +142,8 @@ namespace Talvavan.PCATCli
                         device.DeviceHandle == deviceHandle).FirstOrDefault();
                     if (dev != null)
                     {
-                        var protocol = dev.Protocols.ToList().Where(device =>
-                            device.ProtocolHandle == protocolHandle).FirstOrDefault();
+                        var protocol = dev.Protocols.ToList().Where(p =>
+                            p.ProtocolHandle == protocolHandle).FirstOrDefault();
                         if (protocol != null &&
                             protocol.ProtocolState == protocolState)
                         {
@@ -399,9 +399,8 @@ namespace Talvavan.PCATCli
 
                         if(qutsDevice.IsFusion)
                         {
-                            ProtocolInfo device = null;
-                            List<ProtocolInfo> DeviceProtocols = qutsDevice.Protocols; 
-                            foreach (ProtocolInfo protocol in DeviceProtocols)
+                            ProtocolInfo diagProtocol = null;
+                            foreach (ProtocolInfo protocol in qutsDevice.Protocols)
                             {
                                 if (protocol.ProtocolType == ProtocolType.DIAG)
                                 {
@@ -413,19 +412,19 @@ namespace Talvavan.PCATCli
                                         protocol.Description.ToUpper().Contains("SDX")||
                                         protocol.Description.ToUpper().Contains("SURF")))
                                     {
-                                        device = protocol;
+                                        diagProtocol = protocol;
                                         break;
                                     }
                                 }
                             }
                       
-                            if (device == null)
+                            if (diagProtocol == null)
                             {
                                 errorString += "No Diag protocol found on the device";
                             }
                             else
                             {
-                                bRetValue = deviceDiagService.InitializeServiceByProtocol(qutsDevice, device.ProtocolHandle);
+                                bRetValue = deviceDiagService.InitializeServiceByProtocol(qutsDevice, diagProtocol.ProtocolHandle);
                             }
                             
                         }

@@ -565,7 +565,7 @@ namespace Talvavan.PCATCli
                     return false;
                 }
 
-                EFSType eFSTYpe = EFSType.DIR;
+                EFSType eFSType = EFSType.DIR;
 
                 if (String.IsNullOrEmpty(efsType))
                 {
@@ -574,15 +574,15 @@ namespace Talvavan.PCATCli
                 }
                 else if (String.Compare(efsType.ToUpper(), "DIR") == 0)
                 {
-                    eFSTYpe = EFSType.DIR;
+                    eFSType = EFSType.DIR;
                 }
                 else if (String.Compare(efsType.ToUpper(), "FILE") == 0)
                 {
-                    eFSTYpe = EFSType.FILE;
+                    eFSType = EFSType.FILE;
                 }
                 else if (String.Compare(efsType.ToUpper(), "LINK") == 0)
                 {
-                    eFSTYpe = EFSType.LINK;
+                    eFSType = EFSType.LINK;
                 }
                 else
                 {
@@ -605,8 +605,8 @@ namespace Talvavan.PCATCli
                     return false;
                 }
 
-                bool bIsTrue = this.InitService(deviceInfo);
-                if (bIsTrue)
+                bool bIsInitService = this.InitService(deviceInfo);
+                if (bIsInitService)
                 {
                     Logger.ConsoleLog("Checking EFS State, Please wait for few moments.", LogLevel.Warn, null, true);
 
@@ -656,13 +656,13 @@ namespace Talvavan.PCATCli
                     switch (eFSMode)
                     {
                         case EFSModes.CREATE:
-                            return Create(ref errorString, sFileSystemPath, sFrom, sTo, eFSFileSystem, eFSTYpe, bOverride);
+                            return Create(ref errorString, sFileSystemPath, sFrom, sTo, eFSFileSystem, eFSType, bOverride);
 
                         case EFSModes.DELETE:
-                            return Delete(ref errorString, sFileSystemPath, eFSFileSystem, eFSTYpe, bOverride);                        
+                            return Delete(ref errorString, sFileSystemPath, eFSFileSystem, eFSType, bOverride);                        
 
                         case EFSModes.COPY:                        
-                            return Copy(ref errorString, sFrom, sTo, eFSFileSystem, eFSTYpe, bOverride);
+                            return Copy(ref errorString, sFrom, sTo, eFSFileSystem, eFSType, bOverride);
                         
                         default:
                             break;
@@ -725,8 +725,8 @@ namespace Talvavan.PCATCli
                     return false;
                 }
 
-                bool bIsTrue = this.InitService(deviceInfo);                
-                if (bIsTrue)
+                bool bIsInitService = this.InitService(deviceInfo);                
+                if (bIsInitService)
                 {
                     Logger.ConsoleLog("Checking EFS State, Please wait for few moments.", LogLevel.Warn, null, true);
 

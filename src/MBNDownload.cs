@@ -128,7 +128,7 @@ namespace Talvavan.PCATCli
         /// false on the first query that fails, and errorString then names the type and
         /// subscription.
         /// </summary>
-        private bool UpdateSubcriptionIDsStatusOnMBNItems(ref List<MBNItem> mBNItems, MBNType mBNType, ref string errorString)
+        private bool UpdateSubscriptionIDsStatusOnMBNItems(ref List<MBNItem> mBNItems, MBNType mBNType, ref string errorString)
         {
             byte[] activatedMBN = null;
             byte[] pendedMBN = null;
@@ -225,8 +225,8 @@ namespace Talvavan.PCATCli
 
                     // mbnId may be either a config ID or a description. Both comparisons ignore
                     // case, and the first item in sorted order that matches wins.
-                    MBNItem tmp = (from mbnItem in mBNItemsList where (string.Compare(mbnItem.sConfigId, mbnId, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(mbnItem.sDescription, mbnId, StringComparison.OrdinalIgnoreCase) == 0) select mbnItem).FirstOrDefault();
-                    if (tmp.sConfigId == null)
+                    MBNItem matchingMbnItem = (from mbnItem in mBNItemsList where (string.Compare(mbnItem.sConfigId, mbnId, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(mbnItem.sDescription, mbnId, StringComparison.OrdinalIgnoreCase) == 0) select mbnItem).FirstOrDefault();
+                    if (matchingMbnItem.sConfigId == null)
                     {
                         errorString = "The Mbn - " + mbnId + "  not exits on the device.";
                         return false;
@@ -235,43 +235,43 @@ namespace Talvavan.PCATCli
                     // names the matched item.
                     if (operations == Operations.ACT)
                     {
-                        if (!devConfigService.ActivateMBNItem(mbnSub, 0, MBNMode.NORMAL, tmp.mbnType))
+                        if (!devConfigService.ActivateMBNItem(mbnSub, 0, MBNMode.NORMAL, matchingMbnItem.mbnType))
                         {
-                            errorString = string.Format("Failed to activate Mbn - {0} of subscription - {1}. Status - {2}, Response - {3}", tmp.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
+                            errorString = string.Format("Failed to activate Mbn - {0} of subscription - {1}. Status - {2}, Response - {3}", matchingMbnItem.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
                             return false;
                         }
-                        errorString = string.Format("The Mbn - {0} activated successfully of subscription - {1}.",tmp.sDescription, mbnSub);
+                        errorString = string.Format("The Mbn - {0} activated successfully of subscription - {1}.",matchingMbnItem.sDescription, mbnSub);
                         return true;
                     }
                     else if (operations == Operations.DEACT)
                     {
-                        if (!devConfigService.DeactivateMBNItem(mbnSub, tmp.mbnType))
+                        if (!devConfigService.DeactivateMBNItem(mbnSub, matchingMbnItem.mbnType))
                         {
-                            errorString = string.Format("Failed to deactivate Mbn - {0} of subscription - {1}. Status - {2}, Response - {3}", tmp.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
+                            errorString = string.Format("Failed to deactivate Mbn - {0} of subscription - {1}. Status - {2}, Response - {3}", matchingMbnItem.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
                             return false;
                         }
-                        errorString = string.Format("The Mbn - {0} deactivated successfully of subscription - {1}.",tmp.sDescription, mbnSub);
+                        errorString = string.Format("The Mbn - {0} deactivated successfully of subscription - {1}.",matchingMbnItem.sDescription, mbnSub);
                         return true;
                     }
                     else if (operations == Operations.SEL)
                     {
-                        if (!devConfigService.SelectMBNItem(tmp.byteConfigId, mbnSub, 0, tmp.mbnType))
+                        if (!devConfigService.SelectMBNItem(matchingMbnItem.byteConfigId, mbnSub, 0, matchingMbnItem.mbnType))
                         {
-                            errorString = string.Format("Failed to select  Mbn - {0} of subscription - {1}. Status - {2}, Response - {3}", tmp.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
+                            errorString = string.Format("Failed to select  Mbn - {0} of subscription - {1}. Status - {2}, Response - {3}", matchingMbnItem.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
                             return false;
                         }
-                        errorString = string.Format("The Mbn - {0} selected successfully of subscription - {1}.",tmp.sDescription, mbnSub);
+                        errorString = string.Format("The Mbn - {0} selected successfully of subscription - {1}.",matchingMbnItem.sDescription, mbnSub);
                         return true;
                     }
                     else if (operations == Operations.VAL)
                     {
                         string result = string.Empty;
-                        if (!devConfigService.ValidateMBNItem(tmp.byteConfigId, mbnSub, out result, "", tmp.mbnType))
+                        if (!devConfigService.ValidateMBNItem(matchingMbnItem.byteConfigId, mbnSub, out result, "", matchingMbnItem.mbnType))
                         {
-                            errorString = string.Format("Failed to validate  Mbn - {0} of subscription - {1}, Status - {2}, Response - {3}", tmp.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
+                            errorString = string.Format("Failed to validate  Mbn - {0} of subscription - {1}, Status - {2}, Response - {3}", matchingMbnItem.sDescription, mbnSub, devConfigService.ErrorCode, devConfigService.ErrorString);
                             return false;
                         }
-                        errorString = string.Format("The Mbn - {0} validated successfully of subscription - {1}.",tmp.sDescription, mbnSub);
+                        errorString = string.Format("The Mbn - {0} validated successfully of subscription - {1}.",matchingMbnItem.sDescription, mbnSub);
                         return true;
                     }
                     else
@@ -441,16 +441,16 @@ namespace Talvavan.PCATCli
                     mBNItemsList.Sort(new MBNItem());
                     // The status of both HW and SW is needed here, because the item's type is not
                     // known until the lookup below.
-                    if (UpdateSubcriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.HW, ref errorString) == false)
+                    if (UpdateSubscriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.HW, ref errorString) == false)
                     {
                         return false;
                     }
-                    if (UpdateSubcriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.SW, ref errorString) == false)
+                    if (UpdateSubscriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.SW, ref errorString) == false)
                     {
                         return false;
                     }
-                    MBNItem tmp = (from mbnItem in mBNItemsList where (string.Compare(mbnItem.sConfigId, mbnId, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(mbnItem.sDescription, mbnId, StringComparison.OrdinalIgnoreCase) == 0) select mbnItem).FirstOrDefault();
-                    if (tmp.sConfigId == null)
+                    MBNItem matchingMbnItem = (from mbnItem in mBNItemsList where (string.Compare(mbnItem.sConfigId, mbnId, StringComparison.OrdinalIgnoreCase) == 0 || string.Compare(mbnItem.sDescription, mbnId, StringComparison.OrdinalIgnoreCase) == 0) select mbnItem).FirstOrDefault();
+                    if (matchingMbnItem.sConfigId == null)
                     {
                         errorString = "The Mbn - " + mbnId + " not exits on the device.";
                         return false;
@@ -459,23 +459,23 @@ namespace Talvavan.PCATCli
                     // index is reported.
                     for (int i = 0; i <= 2; i++)
                     {
-                        if (tmp.bActive[i])
+                        if (matchingMbnItem.bActive[i])
                         {
-                            errorString = string.Format("The Mbn - {0} of subcription - {1} in active state.", tmp.sDescription, i);
+                            errorString = string.Format("The Mbn - {0} of subcription - {1} in active state.", matchingMbnItem.sDescription, i);
                             return false;
                         }
-                        if (tmp.bPending[i])
+                        if (matchingMbnItem.bPending[i])
                         {
-                            errorString = string.Format("The Mbn - {0} of subcription - {1} in pending state.", tmp.sDescription, i);
+                            errorString = string.Format("The Mbn - {0} of subcription - {1} in pending state.", matchingMbnItem.sDescription, i);
                             return false;
                         }
                     }
-                    if (!devConfigService.RemoveMBN(tmp.byteConfigId, tmp.mbnType))
+                    if (!devConfigService.RemoveMBN(matchingMbnItem.byteConfigId, matchingMbnItem.mbnType))
                     {
-                        errorString = string.Format("Failed to remove Mbn - {0}. Status - {1}, Response - {2}", tmp.sDescription, devConfigService.ErrorCode, devConfigService.ErrorString);
+                        errorString = string.Format("Failed to remove Mbn - {0}. Status - {1}, Response - {2}", matchingMbnItem.sDescription, devConfigService.ErrorCode, devConfigService.ErrorString);
                         return false;
                     }
-                    errorString = "The Mbn - " + tmp.sDescription + " removed successfully.";
+                    errorString = "The Mbn - " + matchingMbnItem.sDescription + " removed successfully.";
                     return true;
                 }
                 else
@@ -688,11 +688,11 @@ namespace Talvavan.PCATCli
                     }
                     // Both types are updated even when only one was listed. Items of the type that
                     // was not listed are simply absent, so only the device queries are extra.
-                    if (UpdateSubcriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.HW, ref errorString) == false)
+                    if (UpdateSubscriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.HW, ref errorString) == false)
                     {
                         return false;
                     }
-                    if (UpdateSubcriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.SW, ref errorString) == false)
+                    if (UpdateSubscriptionIDsStatusOnMBNItems(ref mBNItemsList, MBNType.SW, ref errorString) == false)
                     {
                         return false;
                     }

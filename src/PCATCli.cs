@@ -82,12 +82,12 @@ namespace Talvavan.PCATCli
         /// <summary>
         /// The GetDownloadProgress callback function
         /// </summary>
-        /// <param name="stringPorgress">Indicates the progress message</param>
-        public static void GetDownloadProgress(string stringPorgress)
+        /// <param name="stringProgress">Indicates the progress message</param>
+        public static void GetDownloadProgress(string stringProgress)
         {
             // Download messages are written as they are, with no "\r", and the spinner always gets
             // -1.
-            cliConsole.Write(stringPorgress);
+            cliConsole.Write(stringProgress);
             spinner.Start(-1);
         }
 
@@ -114,7 +114,7 @@ namespace Talvavan.PCATCli
                 Options = new PCATCliOptions(args);
                 // A failed parse and a parse that finds no primary option are handled alike:
                 // general help is printed and the exit code is -1.
-                if (!Options.ParseAruments() || (Options.PrimaryOption == PrimaryOption.None))
+                if (!Options.ParseArguments() || (Options.PrimaryOption == PrimaryOption.None))
                 {
                     /// Invalid playload or Failed to parse Command Line Arguments.
                     Logger.ConsoleLog("Failed to parse PCAT Command Line Arguments", LogLevel.Error, null, false);
@@ -236,10 +236,10 @@ namespace Talvavan.PCATCli
                         {
                             /// Plugins Command
                             plugins = new Plugins();
-                            Dictionary<string, string> plugunInfo = plugins.GetLicensedPlugins(ref ResponseText);
+                            Dictionary<string, string> pluginInfo = plugins.GetLicensedPlugins(ref ResponseText);
                             // No licensed plugins means failure: ResponseText is printed and the
                             // exit code is -1.
-                            if (plugunInfo.Count > 0)
+                            if (pluginInfo.Count > 0)
                             {
                                 /// Build the data table.
                                 DataTable dt = new DataTable();
@@ -251,7 +251,7 @@ namespace Talvavan.PCATCli
                                 // This log header is for the log file only; the console shows the
                                 // DataTable.
                                 Logger.LogInfo("SHORTNAME" + "\t" + "PLUGIN NAME" + "\t\t" + "CLI AVAILABILITY" + "\t" + "\n");
-                                foreach (KeyValuePair<string, string> plugin in plugunInfo)
+                                foreach (KeyValuePair<string, string> plugin in pluginInfo)
                                 {
                                     List<string> pluginValues = new List<string>();
                                     // Keys are matched case-insensitively under the current
@@ -415,15 +415,15 @@ namespace Talvavan.PCATCli
                             cliCommandArguments = cliManager.commandLineArguments2;
                             //string build, string memorytype, string device, string flavor, string readImagePath, string remoteEfsPath, bool skipSahara, bool reset,
                             //bool erase, int valdmode, string chainedDigest, string signedDigest, bool ufsProv, string ufsprovxml, string sendXml, bool readImages, string rawprogram, string patch, bool doValidation, int slot = 0
-                            var flatttenMetaBuild = new SoftwareDownload(cliCommandArguments.BUILD,
+                            var flattenMetaBuild = new SoftwareDownload(cliCommandArguments.BUILD,
                                                                          cliCommandArguments.MEMORYTYPE == null ? string.Empty : cliCommandArguments.MEMORYTYPE, 
                                                                          cliCommandArguments.DEVICEPROG == null ? string.Empty : cliCommandArguments.DEVICEPROG, 
                                                                          cliCommandArguments.FLAVOR, string.Empty, string.Empty, false, false, false, 0, string.Empty, string.Empty, 
                                                                          false, string.Empty, string.Empty, false, string.Empty, string.Empty ,cliCommandArguments.OUT == null ? string.Empty : cliCommandArguments.OUT, true);
-                            flatttenMetaBuild.SetBuildDownloadProgressCallback(GetCommonProgress);
-                            flatttenMetaBuild.SetDownloadProgressCallback(GetDownloadProgress);
+                            flattenMetaBuild.SetBuildDownloadProgressCallback(GetCommonProgress);
+                            flattenMetaBuild.SetDownloadProgressCallback(GetDownloadProgress);
                             Logger.ConsoleLog("Performing Flatting Meta Build ...");
-                            bool status = flatttenMetaBuild.FlattenBuild(ref ResponseText);
+                            bool status = flattenMetaBuild.FlattenBuild(ref ResponseText);
                             Logger.ConsoleLog("Status    - " + status.ToString().ToUpper(), ((status) ? LogLevel.Warn : LogLevel.Fatal));
                             Logger.ConsoleLog("Response  - " + ResponseText, ((status) ? LogLevel.Warn : LogLevel.Fatal));
                             if (status)

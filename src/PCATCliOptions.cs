@@ -14,7 +14,7 @@ namespace Talvavan.PCATCli
             Args = args;
         }
 
-        internal bool ParseAruments()
+        internal bool ParseArguments()
         {
             bool retValue = false;
             try

@@ -768,14 +768,14 @@ namespace Talvavan.PCATCli
 
                             // When the meta build lists no flavors or storage types, empty values
                             // are passed so the flattening does not filter on them.
-                            string targethFlavor = (metaBuild.ProductFlavors.Count > 0) ? flavor : string.Empty;
-                            string targethMemoryType = (metaBuild.StorageTypes.Count > 0) ? memoryType : string.Empty;
+                            string targetFlavor = (metaBuild.ProductFlavors.Count > 0) ? flavor : string.Empty;
+                            string targetMemoryType = (metaBuild.StorageTypes.Count > 0) ? memoryType : string.Empty;
 
                             StartThread("Please wait, we are creating flat build...");
 
                             // The progress line is stopped on both the failure and success paths
                             // before errorString is set. finally stops it again on exceptions.
-                            if (!metaBuild.FlattenMetaBuild(localFlatBuildFolder, targethMemoryType, targethFlavor, deviceProgrammerFileInfo.FullName))
+                            if (!metaBuild.FlattenMetaBuild(localFlatBuildFolder, targetMemoryType, targetFlavor, deviceProgrammerFileInfo.FullName))
                             {
                                 errorString = "=====:  Failed to create local flatbuild for metabuild - " + metaBuild.MetaBuildPath + "  :=====";
                                 StopThread();
@@ -980,12 +980,12 @@ namespace Talvavan.PCATCli
 
                             Logger.ConsoleLog("FlatBuild Location - " + localFlatBuildFolder);
 
-                            string targethFlavor = (metaBuild.ProductFlavors.Count > 0) ? flavor : string.Empty;
-                            string targethMemoryType = (metaBuild.StorageTypes.Count > 0) ? memoryType : string.Empty;
+                            string targetFlavor = (metaBuild.ProductFlavors.Count > 0) ? flavor : string.Empty;
+                            string targetMemoryType = (metaBuild.StorageTypes.Count > 0) ? memoryType : string.Empty;
 
                             StartThread("Please wait, we are creating flat build...");
 
-                            if (!metaBuild.FlattenMetaBuild(localFlatBuildFolder, targethMemoryType, targethFlavor, deviceProgrammerFileInfo.FullName))
+                            if (!metaBuild.FlattenMetaBuild(localFlatBuildFolder, targetMemoryType, targetFlavor, deviceProgrammerFileInfo.FullName))
                             {
                                 errorString = "=====:  Failed to create local flatbuild for metabuild - " + metaBuild.MetaBuildPath + "  :=====";
                                 StopThread();
@@ -998,11 +998,11 @@ namespace Talvavan.PCATCli
                             //Outout flat built folder and file path
                             if (string.IsNullOrEmpty(programmerPath))
                             {
-                                FileInfo fileInfo1 = new FileInfo(Path.Combine(localFlatBuildFolder, deviceProgrammerFileInfo.Name));
-                                if (fileInfo1 != null)
+                                FileInfo flatBuildProgrammerFileInfo = new FileInfo(Path.Combine(localFlatBuildFolder, deviceProgrammerFileInfo.Name));
+                                if (flatBuildProgrammerFileInfo != null)
                                 {
-                                    Logger.ConsoleLog("=====:  Used Device Programmmer from the FlatBuild - " + fileInfo1.FullName + "  :=====", LogLevel.Warn);
-                                    deviceProgrammerFileInfo = fileInfo1;
+                                    Logger.ConsoleLog("=====:  Used Device Programmmer from the FlatBuild - " + flatBuildProgrammerFileInfo.FullName + "  :=====", LogLevel.Warn);
+                                    deviceProgrammerFileInfo = flatBuildProgrammerFileInfo;
                                 }
                                 else
                                 {
