@@ -60,8 +60,8 @@ namespace Talvavan.PCATCli
         {
             try
             {
-                // 4L - RFS dump progress
-                if (eventId == 4L)
+                // RFS dump progress
+                if (eventId == ImgManagementService.DumpProgressEventId)
                 {  
                     // Takes the first run of digits in the description, e.g. "progress 42%" gives
                     // "42". With no digits the string is empty, and with a value too large for an
@@ -69,9 +69,7 @@ namespace Talvavan.PCATCli
                     string percentStr = Regex.Match(eventDescription, @"\d+").Value;
 
                     int percentValue = 0 ;
-                    bool result = Int32.TryParse(percentStr, out percentValue);
-
-                    if (result == true)
+                    if (Int32.TryParse(percentStr, out percentValue))
                     {
                         if (!string.IsNullOrEmpty(percentStr))
                         {
@@ -271,7 +269,7 @@ namespace Talvavan.PCATCli
                     var deviceMode = imgManagementService.GetDeviceMode(deviceInfo);
 
                     // Only VPCrash counts as crash state; any other mode aborts the collection.
-                    if ((deviceMode == ImageManagementService.DeviceImageMode.VPCrash) != true)
+                    if (deviceMode != ImageManagementService.DeviceImageMode.VPCrash)
                     {
                         errorString = string.Format("Device not found in crash state, Device Mode - {0}", deviceMode);
 

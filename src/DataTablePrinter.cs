@@ -23,9 +23,9 @@ namespace Talvavan.PCATCli
         /// next Print call. The console is first set to its current colours, which gives ResetColor
         /// a baseline to return to.
         /// </summary>
-        public DataTablePrinter(DataTable tmpDataTable)
+        public DataTablePrinter(DataTable table)
         {
-            dataTable = tmpDataTable;
+            dataTable = table;
             cliConsole = CliConsole.Instance;
             cliConsole.SetColor(Console.BackgroundColor, Console.ForegroundColor);
         }

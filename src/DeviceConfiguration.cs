@@ -53,7 +53,7 @@ namespace Talvavan.PCATCli
             cliConsole = CliConsole.Instance;
             consoleThread = new ConsoleThread();
             cliConsole.SetColor(Console.BackgroundColor, Console.ForegroundColor);
-            devConfigService = global::Talvavan.PCATApp.DeviceConfig.DevConfigService.Instance;
+            devConfigService = DevConfigService.Instance;
             deviceManagerInterface = DeviceManagerInterface.Instance;
         }
 
@@ -186,8 +186,7 @@ namespace Talvavan.PCATCli
                     return false;
                 }
 
-                bool initServiceStatus;
-                initServiceStatus = InitService(deviceInfo);
+                bool initServiceStatus = InitService(deviceInfo);
                 if (initServiceStatus)
                 {
                     bool operationStatus = false;

@@ -144,7 +144,7 @@ namespace Talvavan.PCATCli
             }
             else
             {
-                bIsInitService = this.devConfigService.InitializeService(deviceInfo);;
+                bIsInitService = this.devConfigService.InitializeService(deviceInfo);
             }
             
             return bIsInitService;
@@ -200,7 +200,7 @@ namespace Talvavan.PCATCli
 
                         if (!this.devConfigService.GetFileAttributes(ref efsFileAttribute, filePath, eFSFileSystem))
                         {
-                            Talvavan.Logging.Logger.LogDebug(string.Format("Failed to get attributes from the file - {0}. Status - {1}, Response - {2}", (object)filePath, (object)this.devConfigService.ErrorCode, (object)this.devConfigService.ErrorString), "PopulateEFSItems", "C:\\Jenkins\\workspace\\PCAT_WINDOWS\\Source\\Common\\PCAT\\EFSExplorer.cs", 170);
+                            Logger.LogDebug(string.Format("Failed to get attributes from the file - {0}. Status - {1}, Response - {2}", filePath, this.devConfigService.ErrorCode, this.devConfigService.ErrorString));
                             // A file whose attributes cannot be read is left out of the table, and
                             // the listing still succeeds. So the number of rows can be smaller
                             // than the number of items.
@@ -344,7 +344,7 @@ namespace Talvavan.PCATCli
                         errorString = "The directory path == Null or Empty.";
                         return false;
                     }
-                    else if (!this.devConfigService.IsPathExists(sFileSystemPath.ToString(), eFSFileSystem))
+                    else if (!this.devConfigService.IsPathExists(sFileSystemPath, eFSFileSystem))
                     {
                         errorString = "The directory path - " + sFileSystemPath + " not exist on the file system - " + eFSFileSystem.ToString() + ".";
                         return false;
@@ -386,7 +386,7 @@ namespace Talvavan.PCATCli
                         errorString = "The file path == Null or Empty.";
                         return false;
                     }
-                    else if (!this.devConfigService.IsPathExists(sFileSystemPath.ToString(), eFSFileSystem))
+                    else if (!this.devConfigService.IsPathExists(sFileSystemPath, eFSFileSystem))
                     {
                         errorString = "The file path - " + sFileSystemPath + " not exist on the file system - " + eFSFileSystem.ToString() + ".";
                         return false;
@@ -436,7 +436,7 @@ namespace Talvavan.PCATCli
                             errorString = "The directory path - " + sFileSystemPath + "  not valid for creating directory";
                             return false;
                         }
-                        else if (this.devConfigService.IsPathExists(sFileSystemPath.ToString(), eFSFileSystem))
+                        else if (this.devConfigService.IsPathExists(sFileSystemPath, eFSFileSystem))
                         {
                             errorString = "The directory path - " + sFileSystemPath + " already exist on the file system - " + eFSFileSystem.ToString() + ".";
                             return false;

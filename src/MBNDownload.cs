@@ -48,7 +48,7 @@ namespace Talvavan.PCATCli
         /// </summary>
         public bool IsProtocolReady(QutsDevice qutsDevice)
         {
-            foreach (var protocol in (from p in qutsDevice.Protocols select p).ToList())
+            foreach (var protocol in qutsDevice.Protocols.ToList())
             {
                 if (protocol.ProtocolType == ProtocolType.PT_QMI)
                 {

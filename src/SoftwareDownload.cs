@@ -362,7 +362,7 @@ namespace Talvavan.PCATCli
                 }
 
                 //create EDMA options
-                Talvavan.PCATApp.ImageManagement.ImgManagementService.DownloadBuildOptions downloadOptions = new Talvavan.PCATApp.ImageManagement.ImgManagementService.DownloadBuildOptions();
+                ImageManagementService.DownloadBuildOptions downloadOptions = new ImageManagementService.DownloadBuildOptions();
 
                 downloadOptions.FirehoseProgPath = programmerPath;
                 downloadOptions.ReadImagesPath = imagePath;
