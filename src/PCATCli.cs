@@ -733,16 +733,16 @@ namespace Talvavan.PCATCli
                                         }
                                         // The file system choice matters only for CEFS; XQCN
                                         // always uses PRI.
-                                        Talvavan.PCATApp.DeviceConfig.EFSFileSystem fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI;
+                                        Talvavan.PCATApp.DeviceConfig.EFSFileSystem fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE;
                                         if (type == DeviceConfigTypes.CEFS)
                                         {
-                                            if (cliCommandArguments.FS == null) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI; // Default
-                                            else if (string.Compare(cliCommandArguments.FS.ToUpper(), "PRI") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI;
-                                            else if (string.Compare(cliCommandArguments.FS.ToUpper(), "ALT") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.ALT;
+                                            if (cliCommandArguments.FS == null) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE; // Default
+                                            else if (string.Compare(cliCommandArguments.FS.ToUpper(), "PRI") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE;
+                                            else if (string.Compare(cliCommandArguments.FS.ToUpper(), "ALT") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.ALTERNATE;
                                             else
                                             {
                                                 Logger.ConsoleLog("The Efs type - " + cliCommandArguments.FS + " unrecognized. The Default Efs type PRI selected.", LogLevel.Warn);
-                                                fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI;
+                                                fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE;
                                             }
                                         }
                                         bool status = false;
@@ -799,13 +799,13 @@ namespace Talvavan.PCATCli
                                         // FS is parsed as in xQCN Operations: null or an
                                         // unrecognized value selects PRI, and unrecognized input
                                         // also logs a warning.
-                                        if (cliCommandArguments.FS == null) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI; // Default
-                                        else if (string.Compare(cliCommandArguments.FS.ToUpper(), "PRI") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI;
-                                        else if (string.Compare(cliCommandArguments.FS.ToUpper(), "ALT") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.ALT;
+                                        if (cliCommandArguments.FS == null) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE; // Default
+                                        else if (string.Compare(cliCommandArguments.FS.ToUpper(), "PRI") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE;
+                                        else if (string.Compare(cliCommandArguments.FS.ToUpper(), "ALT") == 0) fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.ALTERNATE;
                                         else
                                         {
                                             Logger.ConsoleLog("The Efs type - " + cliCommandArguments.FS + " unrecognized. The Default Efs type PRI selected.", LogLevel.Warn);
-                                            fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.PRI;
+                                            fileSystem = Talvavan.PCATApp.DeviceConfig.EFSFileSystem.MOBILE;
                                         }
                                         // VIEW wins over MODE. When VIEW is set and VALUE is null,
                                         // listing starts at "/".

@@ -24,7 +24,7 @@ namespace Talvavan.PCATCli.Tests
         }
 
         private bool Run(string id, string path, out string response, DeviceConfigModes mode = DeviceConfigModes.BACKUP, DeviceConfigTypes type = DeviceConfigTypes.XQCN,
-            EFSFileSystem fs = EFSFileSystem.PRI, bool reset = false, bool esnMismatch = false, string spc = "000000", string filter = "Default", bool multiple = false)
+            EFSFileSystem fs = EFSFileSystem.MOBILE, bool reset = false, bool esnMismatch = false, string spc = "000000", string filter = "Default", bool multiple = false)
         {
             string error = null;
             Devices devices = new Devices();
@@ -82,10 +82,10 @@ namespace Talvavan.PCATCli.Tests
             root = TestDevices.UseInProcess();
             string image = Path.Combine(root, "efs.zip");
             string response;
-            Assert.True(Run(TestDevices.Fusion, image, out response, type: DeviceConfigTypes.CEFS, fs: EFSFileSystem.ALT), response);
+            Assert.True(Run(TestDevices.Fusion, image, out response, type: DeviceConfigTypes.CEFS, fs: EFSFileSystem.ALTERNATE), response);
             ZipFile.ExtractToDirectory(image, Path.Combine(root, "image"));
             Assert.Equal(new[] { "alt.txt" }, Directory.GetFiles(Path.Combine(root, "image", "backup")).Select(Path.GetFileName));
-            Assert.False(Run(TestDevices.Single, image, out response, type: DeviceConfigTypes.CEFS, fs: EFSFileSystem.ALT));
+            Assert.False(Run(TestDevices.Single, image, out response, type: DeviceConfigTypes.CEFS, fs: EFSFileSystem.ALTERNATE));
             Assert.Contains("The device has no alternate EFS", response);
             Assert.False(Run(TestDevices.Single, image, out response, DeviceConfigModes.RESTORE, DeviceConfigTypes.CEFS));
             Assert.Equal("The CEFS Operation - RESTORE not supported.", response);

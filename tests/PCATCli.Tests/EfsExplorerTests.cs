@@ -30,12 +30,12 @@ namespace Talvavan.PCATCli.Tests
             return status + "|" + printed + response;
         }
 
-        private static string View(string path, EFSFileSystem fs = EFSFileSystem.PRI, string id = TestDevices.Single, string deviceType = null, string spc = "000000")
+        private static string View(string path, EFSFileSystem fs = EFSFileSystem.MOBILE, string id = TestDevices.Single, string deviceType = null, string spc = "000000")
         {
             return Run(id, deviceType, (EFSExplorer e, QutsDevice d, ref string r) => e.GetEFSItems(d, ref r, spc, path, fs));
         }
 
-        private static string Mode(string mode, string type, string value, string from = "", string to = "", bool over = false, EFSFileSystem fs = EFSFileSystem.PRI, string spc = "000000")
+        private static string Mode(string mode, string type, string value, string from = "", string to = "", bool over = false, EFSFileSystem fs = EFSFileSystem.MOBILE, string spc = "000000")
         {
             return Run(TestDevices.Single, null, (EFSExplorer e, QutsDevice d, ref string r) => e.ModeOperations(d, ref r, spc, mode, type, value, from, to, fs, over));
         }
@@ -63,7 +63,7 @@ namespace Talvavan.PCATCli.Tests
             Assert.Equal(File.ReadAllText(Path.Combine(efs, "policyman", "carrier_policy.xml")), File.ReadAllText(back));
             Assert.StartsWith("True|", Mode("CREATE", "DIR", "r/s"));
             Assert.True(Directory.Exists(Path.Combine(efs, "r", "s")));
-            string a = Run(TestDevices.Single, null, (EFSExplorer e, QutsDevice d, ref string r) => e.GetEFSItems(d, ref r, "000000", "/", EFSFileSystem.PRI) && e.GetEFSItems(d, ref r, "000000", "/a", EFSFileSystem.PRI));
+            string a = Run(TestDevices.Single, null, (EFSExplorer e, QutsDevice d, ref string r) => e.GetEFSItems(d, ref r, "000000", "/", EFSFileSystem.MOBILE) && e.GetEFSItems(d, ref r, "000000", "/a", EFSFileSystem.MOBILE));
             Assert.Matches(@"  b +\|  +\|  DIRECTORY\|", a);
             Assert.Matches(@"  c.txt\|  9 +\|  FILE", a);
 

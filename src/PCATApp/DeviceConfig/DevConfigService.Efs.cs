@@ -9,15 +9,13 @@ using Talvavan.PCATApp.DeviceManagerInterface;
 namespace Talvavan.PCATApp.DeviceConfig
 {
     /// <summary>
-    /// A device's file systems: the primary (MOBILE, PRI), the alternate (ALTERNATE, ALT) and a
+    /// A device's file systems: the primary (PRI on the command line), the alternate (ALT) and a
     /// hot-plugged one.
     /// </summary>
     public enum EFSFileSystem
     {
         MOBILE = 0,
-        PRI = MOBILE,
         ALTERNATE = 1,
-        ALT = ALTERNATE,
         HOTPLUG = 2
     }
 
